@@ -32,13 +32,13 @@ namespace EzConnectMobile_Droid
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            View view = inflater.Inflate(Resource.Layout.tab_blue_tooth_signal, container, false);
-            LinearLayout botLayout = view.FindViewById<LinearLayout>(Resource.Id.botLayout);
+            View view = inflater.Inflate(Resource.Layout.BlueToothSignal, container, false);
+            LinearLayout botLayout = view.FindViewById<LinearLayout>(Resource.Id.BlueToothSignalLinearLayout);
 
             EzConnectStatus.Instance.StatusChanged += Instance_Changed;
             EzConnectStatus.Instance.DataChanged += Instance_Changed;
 
-            var button = view.FindViewById<Button>(Resource.Id.selectBluetoothDeviceSelectButton);
+            var button = view.FindViewById<Button>(Resource.Id.selectButton);
 
             //Set all caps to false so we can have a name as the buttons
             button.SetAllCaps(false);
@@ -47,19 +47,19 @@ namespace EzConnectMobile_Droid
                 SelectButtonClickHandler();
             };
 
-            _renameButton = view.FindViewById<Button>(Resource.Id.buttonRenameDevice);
+            _renameButton = view.FindViewById<Button>(Resource.Id.renameButton);
             _renameButton.SetAllCaps(false);
             _renameButton.Enabled = _readLoopToggle;
             _renameButton.Click += _renameButton_Click;
 
-            _connectButton = view.FindViewById<Button>(Resource.Id.bluetoothConnectButton);
+            _connectButton = view.FindViewById<Button>(Resource.Id.connectButton);
             _connectButton.SetAllCaps(false);
             _connectButton.Click += (sender, e) =>
             {
                 ConnectButtonClickHandler();
             };
 
-            _disconnectButton = view.FindViewById<Button>(Resource.Id.bluetoothDisconnectButton);
+            _disconnectButton = view.FindViewById<Button>(Resource.Id.disconnectButton);
             _disconnectButton.SetAllCaps(false);
             _disconnectButton.Enabled = _readLoopToggle;
             _disconnectButton.Click += (sender, e) =>
@@ -70,8 +70,8 @@ namespace EzConnectMobile_Droid
             _packetsSentTextView = view.FindViewById<TextView>(Resource.Id.packetsSentTextView);
             _packetsFailedTextView = view.FindViewById<TextView>(Resource.Id.packetsFailedTextView);
             _packetsSucceededTextView = view.FindViewById<TextView>(Resource.Id.packetsSucceededTextView);
-            _bluetoothConnectionTextView = view.FindViewById<TextView>(Resource.Id.bluetoothConnectionTextView);
-            _selectedPanelTextView = view.FindViewById<TextView>(Resource.Id.selectedPanelTextView);
+            _bluetoothConnectionTextView = view.FindViewById<TextView>(Resource.Id.bluetoothConnectionPercentTextView);
+            _selectedPanelTextView = view.FindViewById<TextView>(Resource.Id.SelectedPanel);
 
             _selectedPanelTextView.Text = CommManager.Instance.ActiveName;
             SetButtons();

@@ -30,11 +30,11 @@ namespace EzConnectMobile_Droid
             RequestWindowFeature(WindowFeatures.IndeterminateProgress);
 
             // Set result CANCELED incase the user backs out
-            SetContentView(Resource.Layout.device_list);
+            SetContentView(Resource.Layout.DeviceList);
             SetResult(Result.Canceled);
 
             // Initialize the array adapter for already paired devices
-            pairedDevicesArrayAdapter = new ArrayAdapter<string>(this, Resource.Layout.device_name);
+            pairedDevicesArrayAdapter = new ArrayAdapter<string>(this, Resource.Layout.DeviceName);
 
             // Find and set up the ListView for paired devices
             ListView pairedListView = FindViewById<ListView>(Resource.Id.paired_devices);

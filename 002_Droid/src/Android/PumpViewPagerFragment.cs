@@ -15,18 +15,18 @@ namespace EzConnectMobile_Droid
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            View view = inflater.Inflate(Resource.Layout.tab_pump_status, container, false);
+            View view = inflater.Inflate(Resource.Layout.Pump, container, false);
 
             EzConnectStatus.Instance.StatusChanged += Instance_Changed;
             EzConnectStatus.Instance.DataChanged += Instance_Changed;
 
-            pump1ListView = view.FindViewById<ListView>(Resource.Id.pump1ListView);
+            pump1ListView = view.FindViewById<ListView>(Resource.Id.Pump1ListView);
             if (pump1ListView != null)
                 pump1ListView.Adapter = new StatusItemAdapter(Activity, EzConnectStatus.Instance.Pump1Status);
 
             if (!EzConnectStatus.Instance.IsSimplex)
             {
-                pump2ListView = view.FindViewById<ListView>(Resource.Id.pump2ListView);
+                pump2ListView = view.FindViewById<ListView>(Resource.Id.Pump2ListView);
                 if (pump2ListView != null)
                     pump2ListView.Adapter = new StatusItemAdapter(Activity, EzConnectStatus.Instance.Pump2Status);
             }

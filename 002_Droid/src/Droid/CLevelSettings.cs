@@ -36,10 +36,10 @@ namespace EzConnectMobile_Droid
         {
 			View view = inflater.Inflate(Resource.Layout.CLevelSettings, container, false);
 
-            this.listView = view.FindViewById<ListView>(Resource.Id.clevelSettingsListView);
+            this.listView = view.FindViewById<ListView>(Resource.Id.CLevelSettingsListView);
 			this.listView.Adapter = new StatusItemAdapter(this.Activity, EzConnectStatus.Instance.CLevelSettings);
 
-			dummyText = view.FindViewById<TextView>(Resource.Id.dummyText);
+			dummyText = view.FindViewById<TextView>(Resource.Id.DummyEdit);
 			dummyText.InputType = InputTypes.Null;
 			return view;
         }

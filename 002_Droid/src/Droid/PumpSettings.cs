@@ -36,10 +36,10 @@ namespace EzConnectMobile_Droid
         {
 			View view = inflater.Inflate(Resource.Layout.PumpSettings, container, false);
 
-            this.listView = view.FindViewById<ListView>(Resource.Id.pumpSettingsListView);
+            this.listView = view.FindViewById<ListView>(Resource.Id.PumpSettingsListView);
 			this.listView.Adapter = new StatusItemAdapter(this.Activity, EzConnectStatus.Instance.PumpSettings);
 
-			dummyText = view.FindViewById<TextView>(Resource.Id.dummyText);
+			dummyText = view.FindViewById<TextView>(Resource.Id.DummyEdit);
 			dummyText.InputType = InputTypes.Null;
 			return view;
         }

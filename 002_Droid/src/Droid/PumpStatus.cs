@@ -40,11 +40,11 @@ namespace EzConnectMobile_Droid
             controlBoardId = (TextView)view.FindViewById<TextView>(Resource.Id.ControlBoardId);
 			FirmwareRelease = (TextView)view.FindViewById<TextView> (Resource.Id.FirmwareRelease);
 			DeviceTime = (TextView)view.FindViewById<TextView> (Resource.Id.DeviceTime);
-			TextView appVersion = view.FindViewById<TextView> (Resource.Id.AppVersion);
+			TextView appVersion = view.FindViewById<TextView> (Resource.Id.SoftwareRelease);
 			appVersion.Text = MainActivity.currentMainActivity.PackageManager.GetPackageInfo(MainActivity.currentMainActivity.PackageName, 0).VersionName;
 
 
-			LinearLayout gauge = view.FindViewById<LinearLayout> (Resource.Id.gauge);
+			LinearLayout gauge = view.FindViewById<LinearLayout> (Resource.Id.linearLayoutWithGuageView);
 			GuageView = new LinearGuageView (this.Activity.BaseContext);
 			this.UpdateGuage ();
 			gauge.AddView (GuageView);
@@ -52,21 +52,21 @@ namespace EzConnectMobile_Droid
 			EzConnectStatus.Instance.StatusChanged += Instance_Changed;
 			EzConnectStatus.Instance.DataChanged += Instance_Changed;
 
-            pump1ListView = view.FindViewById<ListView>(Resource.Id.pump1ListView);
+            pump1ListView = view.FindViewById<ListView>(Resource.Id.Pump1ListView);
 			if (this.pump1ListView != null) {
 				pump1ListView.Adapter = new StatusItemAdapter(this.Activity, EzConnectStatus.Instance.Pump1Status);
 			}
 
-            pump2ListView = view.FindViewById<ListView>(Resource.Id.pump2ListView);
+            pump2ListView = view.FindViewById<ListView>(Resource.Id.Pump2ListView);
 			if (!EzConnectStatus.Instance.IsSimplex && this.pump2ListView != null) {
 				pump2ListView.Adapter = new StatusItemAdapter(this.Activity, EzConnectStatus.Instance.Pump2Status);
 			}
-			Button syncButton = view.FindViewById<Button> (Resource.Id.SyncButton);
+			Button syncButton = view.FindViewById<Button> (Resource.Id.syncClockButton);
 			syncButton.SetAllCaps (false);
 			syncButton.Click += delegate(object sender, EventArgs e) {
 				CommManager.Instance.SyncClock = true;
 			};
-			Button downloadBtn = view.FindViewById<Button> (Resource.Id.DownloadButton);
+			Button downloadBtn = view.FindViewById<Button> (Resource.Id.downloadLogButton);
 			downloadBtn.SetAllCaps (false);
 			downloadBtn.Click += delegate(object sender, EventArgs e) {
 				// OK to load the data
@@ -155,7 +155,7 @@ namespace EzConnectMobile_Droid
 				EventStream [1] = 0x45;
 				EventStream [2] = 0x5A;
 				EventStream [3] = 0x49;	
-				userId = long.Parse( set.GetSettingByRegisterEnum(SettingIdEnum.ControlBoardID).StringValue); // CTRL_BOARD_ID
+				userId = long.Parse( set.GetSettingByRegisterEnum(SettingIdEnum.SerialNumber).StringValue); // CTRL_BOARD_ID
 				LongToEventStream (userId, 4);
 				EventStream [8] = 0; // RSV_WORD4
 				EventStream [9] = 0;
@@ -164,30 +164,30 @@ namespace EzConnectMobile_Droid
 				EventStream [12] = 0x2E;
 				EventStream [13] = 0x30;
 				EventStream [14] = 0x30;
-				written = (short)GetSettingsValue (SettingIdEnum.FirmUpdateOption);
+				written = (short)GetSettingsValue (SettingIdEnum.OpRange);
 				EventStream [15] = (byte)(written / 256);
 				EventStream [16] = (byte)(written - EventStream [15] * 256);
-				written = (short)GetSettingsValue (SettingIdEnum.OverrideInput);
+				written = (short)GetSettingsValue (SettingIdEnum.OverrideLevel);
 				EventStream[17] = (byte)(written / 256);
 				EventStream[18] = (byte)(written - EventStream[17] * 256);
-				written = (short)GetSettingsValue (SettingIdEnum.TimerEnableInput);
+				written = (short)GetSettingsValue (SettingIdEnum.StartLevel);
 				EventStream[19] = (byte)(written / 256);
 				EventStream[20] = (byte)(written - EventStream[19] * 256);
-				written = (short)GetSettingsValue (SettingIdEnum.PumpFailAlarmTime);
+				written = (short)GetSettingsValue (SettingIdEnum.StopLevel);
 				EventStream[21] = (byte)(written / 256);
 				EventStream[22] = (byte)(written - EventStream[21] * 256);
-				EventStream[23] = (byte)(PumpingDirectionEnum)set.GetSettingByRegisterEnum(SettingIdEnum.DirectionSetup).Value;
-				EventStream[24] = (byte)(PumpSequenceEnum)set.GetSettingByRegisterEnum(SettingIdEnum.Sequence).Value;
-				userId = CommManager.Instance.doFormatTextToSeconds(set.GetSettingByRegisterEnum(SettingIdEnum.RunTime).StringValue);
+				EventStream[23] = (byte)(PumpingDirectionEnum)set.GetSettingByRegisterEnum(SettingIdEnum.PumpDirection).Value;
+				EventStream[24] = (byte)(PumpSequenceEnum)set.GetSettingByRegisterEnum(SettingIdEnum.PumpSequence).Value;
+				userId = CommManager.Instance.doFormatTextToSeconds(set.GetSettingByRegisterEnum(SettingIdEnum.TimeDoseOnTime).StringValue);
 				LongToEventStream (userId, 25);
-				userId = CommManager.Instance.doFormatTextToSeconds(set.GetSettingByRegisterEnum(SettingIdEnum.DelayTime).StringValue);
+				userId = CommManager.Instance.doFormatTextToSeconds(set.GetSettingByRegisterEnum(SettingIdEnum.TimeDoseOffTime).StringValue);
 				LongToEventStream (userId, 29);
-				written = (short)GetSettingsValue (SettingIdEnum.PressureAlarmValue);
+				written = (short)GetSettingsValue (SettingIdEnum.AlarmLevel);
 				EventStream[38] = (byte)(written / 256);
 				EventStream[39] = (byte)(written - EventStream[38] * 256);
-				EventStream[40] = (byte)(PumpSequenceEnum)set.GetSettingByRegisterEnum(SettingIdEnum.MaxPumpsOn).Value;
-				EventStream[41] = (byte)(PumpSequenceEnum)set.GetSettingByRegisterEnum(SettingIdEnum.Duty1On).Value;
-				EventStream[42] = (byte)(PumpSequenceEnum)set.GetSettingByRegisterEnum(SettingIdEnum.Duty2On).Value;
+				EventStream[40] = (byte)(PumpSequenceEnum)set.GetSettingByRegisterEnum(SettingIdEnum.PumpConfig).Value;
+				EventStream[41] = (byte)(PumpSequenceEnum)set.GetSettingByRegisterEnum(SettingIdEnum.Dosing).Value;
+				EventStream[42] = (byte)(PumpSequenceEnum)set.GetSettingByRegisterEnum(SettingIdEnum.SensorUnits).Value;
 				EventStream[43] = 0; // Event ID
 				crc = doBuildConfigDate1 ();
 				EventStream[44] = (byte)(crc / 256);
@@ -215,8 +215,8 @@ namespace EzConnectMobile_Droid
 		short GetSettingsValue(SettingIdEnum id){
 			string s = EzConnectStatus.Instance.EzConnectSettings.GetSettingByRegisterEnum(id).StringValue;
 			double workValue = (double.Parse(s));
-			UnitsOfMeasureEnum units = (UnitsOfMeasureEnum)CommManager.Instance.RegisterValues[(int)SettingIdEnum.UnitsOfMeasure];
-			if (units == UnitsOfMeasureEnum.SI)
+			UnitsOfMeasureEnum units = (UnitsOfMeasureEnum)CommManager.Instance.RegisterValues[(int)SettingIdEnum.SensorUnits];
+			if (units == UnitsOfMeasureEnum.TenthsOfInches)
 				workValue *= 10.0;
 			
 			return (short)workValue;
@@ -263,8 +263,8 @@ namespace EzConnectMobile_Droid
 			int n, i;
 			Activity.RunOnUiThread (() => progressDialog.SetMessage ("Downloading Event records..."));
 			n = EVENT_RECORDS_PER_PACKET;
-			CommManager.Instance.RegisterValues [(int)SettingIdEnum.ClockSynchronized] = 1;
-			CommManager.Instance.Write ((int)SettingIdEnum.ClockSynchronized, 1);
+			CommManager.Instance.RegisterValues [(int)SettingIdEnum.ReadEvent] = 1;
+			CommManager.Instance.Write ((int)SettingIdEnum.ReadEvent, 1);
 
 			TransferErrCnt = 0;
 			// Setup loop to read all EventStream
@@ -480,21 +480,21 @@ namespace EzConnectMobile_Droid
             }
 			// Text
 			if (this.controlBoardId != null) {
-				this.controlBoardId.Text = EzConnectStatus.Instance.EzConnectSettings.GetSettingByRegisterEnum (SettingIdEnum.ControlBoardID).StringValue;
-				this.FirmwareRelease.Text = (string)EzConnectStatus.Instance.EzConnectSettings.GetSettingByRegisterEnum (SettingIdEnum.FirmwareRelease).Value;
-				this.DeviceTime.Text = (string)EzConnectStatus.Instance.EzConnectSettings.GetSettingByRegisterEnum (SettingIdEnum.ControlUnitTime).Value;
+				this.controlBoardId.Text = EzConnectStatus.Instance.EzConnectSettings.GetSettingByRegisterEnum (SettingIdEnum.SerialNumber).StringValue;
+				this.FirmwareRelease.Text = (string)EzConnectStatus.Instance.EzConnectSettings.GetSettingByRegisterEnum (SettingIdEnum.RevisionNbr).Value;
+				this.DeviceTime.Text = (string)EzConnectStatus.Instance.EzConnectSettings.GetSettingByRegisterEnum (SettingIdEnum.CurrentDateTime).Value;
 			}
         }
 		private void UpdateGuage(){
 			if (this.GuageView != null) {
-				this.GuageView.Units = EnumHelper.ParseUnitOfMeasureEnumFromString (EzConnectStatus.Instance.EzConnectSettings.GetSettingByRegisterEnum (SettingIdEnum.UnitsOfMeasure).StringValue);
+				this.GuageView.Units = EnumHelper.ParseUnitOfMeasureEnumFromString (EzConnectStatus.Instance.EzConnectSettings.GetSettingByRegisterEnum (SettingIdEnum.SensorUnits).StringValue);
 				this.GuageView.MinValue = 0; // Always
-				this.GuageView.MaxValue = Convert.ToDouble (EzConnectStatus.Instance.EzConnectSettings.GetSettingByRegisterEnum (SettingIdEnum.CalMaxSensorRange).StringValue);
-				this.GuageView.CurrentValue = Convert.ToDouble (EzConnectStatus.Instance.EzConnectSettings.GetSettingByRegisterEnum (SettingIdEnum.PressureValue).StringValue);
-				this.GuageView.AlarmSetting = Convert.ToDouble (EzConnectStatus.Instance.EzConnectSettings.GetSettingByRegisterEnum (SettingIdEnum.PressureAlarmValue).StringValue);
-				this.GuageView.OverrideSetting = Convert.ToDouble (EzConnectStatus.Instance.EzConnectSettings.GetSettingByRegisterEnum (SettingIdEnum.OverrideInput).StringValue);
-				this.GuageView.TimerEnabledSetting = Convert.ToDouble (EzConnectStatus.Instance.EzConnectSettings.GetSettingByRegisterEnum (SettingIdEnum.TimerEnableInput).StringValue);
-				this.GuageView.RedundantSetting = Convert.ToDouble (EzConnectStatus.Instance.EzConnectSettings.GetSettingByRegisterEnum (SettingIdEnum.RedundantOpSetup).StringValue);
+				this.GuageView.MaxValue = Convert.ToDouble (EzConnectStatus.Instance.EzConnectSettings.GetSettingByRegisterEnum (SettingIdEnum.OpRange).StringValue);
+				this.GuageView.CurrentValue = Convert.ToDouble (EzConnectStatus.Instance.EzConnectSettings.GetSettingByRegisterEnum (SettingIdEnum.CLevelFreq).StringValue);
+				this.GuageView.AlarmSetting = Convert.ToDouble (EzConnectStatus.Instance.EzConnectSettings.GetSettingByRegisterEnum (SettingIdEnum.AlarmLevel).StringValue);
+				this.GuageView.OverrideSetting = Convert.ToDouble (EzConnectStatus.Instance.EzConnectSettings.GetSettingByRegisterEnum (SettingIdEnum.OverrideLevel).StringValue);
+				this.GuageView.TimerEnabledSetting = Convert.ToDouble (EzConnectStatus.Instance.EzConnectSettings.GetSettingByRegisterEnum (SettingIdEnum.StartLevel).StringValue);
+				this.GuageView.RedundantSetting = Convert.ToDouble (EzConnectStatus.Instance.EzConnectSettings.GetSettingByRegisterEnum (SettingIdEnum.StopLevel).StringValue);
 				this.GuageView.UpdateLabels ();
 			}
 		}

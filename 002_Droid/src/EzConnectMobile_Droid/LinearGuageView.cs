@@ -113,7 +113,7 @@ namespace EzConnectMobile_Droid
             {
                 _currentValue = value;
 
-                if ((UnitsOfMeasureEnum)((List<SettingItem>)EzConnectStatus.Instance.CLevelSettings)[0].Value == UnitsOfMeasureEnum.INCHES)
+                if ((UnitsOfMeasureEnum)((List<SettingItem>)EzConnectStatus.Instance.CLevelSettings)[0].Value == UnitsOfMeasureEnum.TenthsOfInches)
 					_currentValue /= 10.0;
                 
                 Invalidate();
@@ -178,10 +178,10 @@ namespace EzConnectMobile_Droid
 
         public void UpdateLabels()
         {
-            _alarmSetting.Label = EzConnectStatus.Instance.GetModifiedLabel(SettingIdEnum.LOW_OUT_ALARM_ACTIVE);
-			_overrideSetting.Label = EzConnectStatus.Instance.GetModifiedLabel(SettingIdEnum.LEVEL_OVERRIDE_ACTIVE);
-			_timerEnabledSetting.Label = EzConnectStatus.Instance.GetModifiedLabel(SettingIdEnum.TIMER_ENABLED_OVRRIDE);
-			_redundantOffSetting.Label = EzConnectStatus.Instance.GetModifiedLabel(SettingIdEnum.REDUNDANT_HF_OVRRIDE);
+            _alarmSetting.Label = EzConnectStatus.Instance.GetModifiedLabel(SettingIdEnum.AlarmLevel);
+			_overrideSetting.Label = EzConnectStatus.Instance.GetModifiedLabel(SettingIdEnum.OverrideLevel);
+			_timerEnabledSetting.Label = EzConnectStatus.Instance.GetModifiedLabel(SettingIdEnum.StartLevel);
+			_redundantOffSetting.Label = EzConnectStatus.Instance.GetModifiedLabel(SettingIdEnum.StopLevel);
 
             _cLevelError.Label = null;
             // Update setting labels
@@ -338,7 +338,7 @@ namespace EzConnectMobile_Droid
             int textMargin2 = (int)(45 * _fontDivider);
             string[] splitArr = label.Split(' ');
             string stringFormat = "F0";
-            if ((UnitsOfMeasureEnum)EzConnectStatus.Instance.GetSetting(SettingIdEnum.LEVEL_CONTROL_UNITS).Value == UnitsOfMeasureEnum.INCHES)
+            if ((UnitsOfMeasureEnum)EzConnectStatus.Instance.GetSetting(SettingIdEnum.SensorUnits).Value == UnitsOfMeasureEnum.TenthsOfInches)
                 stringFormat = "F1";
             if (location == 0)
             {
@@ -366,14 +366,14 @@ namespace EzConnectMobile_Droid
             string value = string.Empty;
             switch (_units)
             {
-                case UnitsOfMeasureEnum.FEET:
-                    value = Resources.GetString(Resource.String.FTLevelCtrl);
+                case UnitsOfMeasureEnum.Centimeters:
+                    value = Resources.GetString(Resource.String.unit_centimeters_label);
                     break;
-                case UnitsOfMeasureEnum.INCHES:
-                    value = Resources.GetString(Resource.String.INLevelCtrl);
+                case UnitsOfMeasureEnum.TenthsOfInches:
+                    value = Resources.GetString(Resource.String.unit_tenths_of_inches_label);
                     break;
-                case UnitsOfMeasureEnum.PINCHES:
-                    value = Resources.GetString(Resource.String.PINLevelCtrl);
+                case UnitsOfMeasureEnum.Inches:
+                    value = Resources.GetString(Resource.String.unit_inches_label);
                     break;
             }
             return value;

@@ -27,36 +27,36 @@ namespace EzConnectMobile_Droid
         {
             switch (_item.SettingItemType)
             {
-                case SettingTypeEnum.HOA:
-                    _title = Resources.GetString(Resource.String.pump1_HOA);
-                    _selectionArray = Resources.GetStringArray(Resource.Array.hoa);
+                case SettingTypeEnum.HoaState:
+                    _title = Resources.GetString(Resource.String.hoa_state_select);
+                    _selectionArray = Resources.GetStringArray(Resource.Array.hoa_state_array);
                     break;
-                case SettingTypeEnum.VIBRATION_SUPPORT:
-                    _title = Resources.GetString(Resource.String.vibration_support_1);
-                    _selectionArray = Resources.GetStringArray(Resource.Array.vibration_support);
+                case SettingTypeEnum.PumpingOperation:
+                    _title = Resources.GetString(Resource.String.pump_operation_select);
+                    _selectionArray = Resources.GetStringArray(Resource.Array.pump_operation);
                     break;
-                case SettingTypeEnum.LEAD_LAG:
-                    _title = Resources.GetString(Resource.String.lead_lag);
-                    _selectionArray = Resources.GetStringArray(Resource.Array.lead_lag);
+                case SettingTypeEnum.PumpingDirection:
+                    _title = Resources.GetString(Resource.String.pump_direction_select);
+                    _selectionArray = Resources.GetStringArray(Resource.Array.pump_direction);
                     break;
-                case SettingTypeEnum.VIBRATION_SUPPORT_FAILURE_MODE:
-                    _title = Resources.GetString(Resource.String.failure_mode_vibration_support);
-                    _selectionArray = Resources.GetStringArray(Resource.Array.vibration_support_failure_mode);
+                case SettingTypeEnum.PumpConfiguration:
+                    _title = Resources.GetString(Resource.String.pump_configuration_select);
+                    _selectionArray = Resources.GetStringArray(Resource.Array.pump_configuration);
                     break;
-                case SettingTypeEnum.REDUNDANT:
-                    _title = Resources.GetString(Resource.String.redundant_pump);
-                    _selectionArray = Resources.GetStringArray(Resource.Array.redundant_pump);
+                case SettingTypeEnum.PumpSequence:
+                    _title = Resources.GetString(Resource.String.pump_sequence_select);
+                    _selectionArray = Resources.GetStringArray(Resource.Array.pump_sequence);
                     break;
-                case SettingTypeEnum.LOAD_SHED_MODE:
-                    _title = Resources.GetString(Resource.String.load_shed_mode);
-                    _selectionArray = Resources.GetStringArray(Resource.Array.load_shed_mode);
-                    break;
-                case SettingTypeEnum.UNITS_OF_MEASURE:
-                    _title = Resources.GetString(Resource.String.units_of_measure);
+                case SettingTypeEnum.SensorUnits:
+                    _title = Resources.GetString(Resource.String.units_of_measure_select);
                     _selectionArray = Resources.GetStringArray(Resource.Array.units_of_measure);
+                    break;
+                case SettingTypeEnum.LevelTransmitter:
+                    _title = Resources.GetString(Resource.String.level_transmitter_select);
+                    _selectionArray = Resources.GetStringArray(Resource.Array.level_transmitter);
 
-                    EnumHelper.ConvertUnits(ref _selectionArray[0], UnitsOfMeasureEnum.PINCHES, _item.Units);
-                    EnumHelper.ConvertUnits(ref _selectionArray[1], UnitsOfMeasureEnum.PINCHES, _item.Units);
+                    EnumHelper.ConvertUnits(ref _selectionArray[0], UnitsOfMeasureEnum.Inches, _item.Units);
+                    EnumHelper.ConvertUnits(ref _selectionArray[1], UnitsOfMeasureEnum.Inches, _item.Units);
                     break;
             }
         }
@@ -69,7 +69,7 @@ namespace EzConnectMobile_Droid
                 .SetNegativeButton("Cancel", (o, e) => { })
                 .SetItems(_selectionArray, (o, e) =>
                 {
-                    if (_item.SettingItemType == SettingTypeEnum.HOA && e.Which == 1)
+                    if (_item.SettingItemType == SettingTypeEnum.HoaState && e.Which == 1)
                     {
 						var builder2 = new AlertDialog.Builder(Activity)
 							.SetTitle("Hand HOA State")
@@ -81,7 +81,7 @@ namespace EzConnectMobile_Droid
                                     _textView.Text = _selectionArray[e.Which];
                                     _textView.SetBackgroundColor(MainActivity.bgColorArray[e.Which]);
                                     CommManager.Instance.SendHOA = true;
-                                    if (_item.SettingId == SettingIdEnum.PUMP1_HOA)
+                                    if (_item.SettingId == SettingIdEnum.Pump1HOA)
                                         CommManager.Instance.Pump1HOAToWrite = e.Which;
                                     else
                                         CommManager.Instance.Pump2HOAToWrite = e.Which;
@@ -94,26 +94,26 @@ namespace EzConnectMobile_Droid
                     {
                         switch (_item.SettingItemType)
                         {
-                            case SettingTypeEnum.HOA:
+                            case SettingTypeEnum.HoaState:
                                 CommManager.Instance.SendHOA = true;
-                                if (_item.SettingId == SettingIdEnum.PUMP1_HOA)
+                                if (_item.SettingId == SettingIdEnum.Pump1HOA)
                                     CommManager.Instance.Pump1HOAToWrite = e.Which;
                                 else
                                     CommManager.Instance.Pump2HOAToWrite = e.Which;
                                 break;
-                            case SettingTypeEnum.LEAD_LAG:
+                            case SettingTypeEnum.PumpingDirection:
                                 EzConnectStatus.Instance.PumpDirectionChanged((PumpingDirectionEnum)e.Which);
                                 MainActivity.currentMainActivity.SettingsChanged(true);
                                 MainActivity.currentMainActivity.SetNextTab();
                                 break;
-                            case SettingTypeEnum.VIBRATION_SUPPORT:
+                            case SettingTypeEnum.PumpingOperation:
                             default:
                                 MainActivity.currentMainActivity.SettingsChanged(true);
                                 break;
                         }
                         _item.Value = e.Which;
                         _textView.Text = _selectionArray[e.Which];
-                        if (_item.SettingItemType == SettingTypeEnum.HOA)
+                        if (_item.SettingItemType == SettingTypeEnum.HoaState)
                             _textView.SetBackgroundColor(MainActivity.bgColorArray[e.Which]);
                     }
                 });

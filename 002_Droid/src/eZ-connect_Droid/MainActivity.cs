@@ -85,11 +85,11 @@ namespace EzConnectMobile_Droid
 
             _gestureDetector = new GestureDetector(this);
 
-            _warningBarTextView = FindViewById<TextView>(Resource.Id.warningTextView);
-            _loadSaveSettingsButtonsLayout = FindViewById<LinearLayout>(Resource.Id.viewpagertab_LoadSaveSettingsButtonsLayout);
-            _cancelSaveSettingsButtonLayout = FindViewById<LinearLayout>(Resource.Id.viewpagertab_cancelSaveSettingsButtonLayout);
+            _warningBarTextView = FindViewById<TextView>(Resource.Id.WarningBar);
+            _loadSaveSettingsButtonsLayout = FindViewById<LinearLayout>(Resource.Id.loadSaveButtons);
+            _cancelSaveSettingsButtonLayout = FindViewById<LinearLayout>(Resource.Id.cancelApplyButtons);
 
-            var restoreButton = FindViewById<Button>(Resource.Id.viewpagertab_restoreSettingsButton);
+            var restoreButton = FindViewById<Button>(Resource.Id.cancelSettingsButton);
             restoreButton.SetAllCaps(false);
             restoreButton.Click += delegate
             {
@@ -97,15 +97,15 @@ namespace EzConnectMobile_Droid
 				SettingsChanged(false);
             };
 
-            var applyButton = FindViewById<Button>(Resource.Id.applyButton);
+            var applyButton = FindViewById<Button>(Resource.Id.applySettingsButton);
             applyButton.SetAllCaps(false);
             applyButton.Click += applyButton_Click;
 
-            var saveButton = FindViewById<Button>(Resource.Id.saveButton);
+            var saveButton = FindViewById<Button>(Resource.Id.saveSettingsButton);
             saveButton.SetAllCaps(false);
             saveButton.Click += saveButton_Click;
 
-            var loadButton = FindViewById<Button>(Resource.Id.loadButton);
+            var loadButton = FindViewById<Button>(Resource.Id.loadSettingsButton);
             loadButton.SetAllCaps(false);
             loadButton.Click += loadButton_Click;
 
@@ -379,7 +379,7 @@ namespace EzConnectMobile_Droid
 
             var input = new EditText(this);
             input.SetSingleLine();
-            input.Text = EzConnectStatus.Instance.EzConnectSettings.GetSettingByRegisterEnum(SettingIdEnum.ModeSwitch).StringValue + " " + DateTime.Now.ToString("yyyyMMdd");
+            input.Text = EzConnectStatus.Instance.EzConnectSettings.GetSettingByRegisterEnum(SettingIdEnum.ProductID).StringValue + " " + DateTime.Now.ToString("yyyyMMdd");
             var alert = new AlertDialog.Builder(this);
             alert.SetTitle("Save Settings");
             alert.SetMessage("File name:");

@@ -45,7 +45,7 @@ namespace EzConnectMobile_Droid
 
         string DisplayValue(double value)
         {
-            if ((UnitsOfMeasureEnum)_items[0].Value == UnitsOfMeasureEnum.mm)
+            if ((UnitsOfMeasureEnum)_items[0].Value == UnitsOfMeasureEnum.TenthsOfInches)
             {
                 return value.ToString("F1");
             }
@@ -95,7 +95,7 @@ namespace EzConnectMobile_Droid
             get
             {
                 double stopLevel;
-                if(EzConnectStatus.Instance.Direction == PumpingDirectionEnum.Discharge)
+                if(EzConnectStatus.Instance.Direction == PumpingDirectionEnum.Down)
                 {
                     stopLevel = Convert.ToDouble(_items[5].Value);
                     if(stopLevel > OpRangeMax)
@@ -116,7 +116,7 @@ namespace EzConnectMobile_Droid
         {
             get
             {
-                if(EzConnectStatus.Instance.Direction == PumpingDirectionEnum.Discharge)
+                if(EzConnectStatus.Instance.Direction == PumpingDirectionEnum.Down)
                 {
                     return EditValue(SensorMinimum);
                 }
@@ -138,7 +138,7 @@ namespace EzConnectMobile_Droid
             get
             {
                 double startLevel;
-                if(EzConnectStatus.Instance.Direction == PumpingDirectionEnum.Discharge)
+                if(EzConnectStatus.Instance.Direction == PumpingDirectionEnum.Down)
                 {
                     if(EzConnectStatus.Instance.IsDemand && EzConnectStatus.Instance.IsSimplex)
                     {
@@ -168,7 +168,7 @@ namespace EzConnectMobile_Droid
             get
             {
                 double startLevel;
-                if(EzConnectStatus.Instance.Direction == PumpingDirectionEnum.Discharge)
+                if(EzConnectStatus.Instance.Direction == PumpingDirectionEnum.Down)
                 {
                     startLevel = Convert.ToDouble(_items[6].Value);
                 }
@@ -192,7 +192,7 @@ namespace EzConnectMobile_Droid
         {
             get
             {
-                if(EzConnectStatus.Instance.Direction == PumpingDirectionEnum.Discharge)
+                if(EzConnectStatus.Instance.Direction == PumpingDirectionEnum.Down)
                 {
                     double overrideLevel = EnumHelper.ParseLevelTransmitterFromEnum((LevelTransmitterEnum)_items[1].Value);
                     return EnumHelper.ConvertToUnitsFromInches(overrideLevel,(UnitsOfMeasureEnum)_items[0].Value) - 1;
@@ -213,7 +213,7 @@ namespace EzConnectMobile_Droid
         {
             get
             {
-                if(EzConnectStatus.Instance.Direction == PumpingDirectionEnum.Discharge)
+                if(EzConnectStatus.Instance.Direction == PumpingDirectionEnum.Down)
                 {
                     double overrideLevel = Convert.ToDouble(_items[5].Value);
                     if(overrideLevel > OpRangeMax)
@@ -256,14 +256,14 @@ namespace EzConnectMobile_Droid
             
             switch (item.SettingItemType)
             {
-                case SettingTypeEnum.NoEdit:
-                    view = _context.LayoutInflater.Inflate(Resource.Layout.StatusListRowShort, null);
-                    view.FindViewById<TextView>(Resource.Id.value).Text = item.StringValue;
+                case SettingTypeEnum.PumpStatus:
+                    view = _context.LayoutInflater.Inflate(Resource.Layout.HeaderItem, null);
+                    view.FindViewById<TextView>(Resource.Id.statusItemValue).Text = item.StringValue;
                     break;
-                case SettingTypeEnum.NumberField:
+                case SettingTypeEnum.PumpRunTimeEdit:
                     int value = -1;
-                    view = _context.LayoutInflater.Inflate(Resource.Layout.StatusListRowNumberField, null);
-                    EditText numberField = view.FindViewById<EditText>(Resource.Id.Num3);
+                    view = _context.LayoutInflater.Inflate(Resource.Layout.StatusItemNumber, null);
+                    EditText numberField = view.FindViewById<EditText>(Resource.Id.statusItemNumberTextField);
                     numberField.SetFilters(new IInputFilter[] { new InputFilterLengthFilter(9) });
                     numberField.Text = item.StringValue;
                     textView = numberField;
@@ -337,9 +337,9 @@ namespace EzConnectMobile_Droid
                         }
                     };
                     break;
-                case SettingTypeEnum.LongClickRuntimeField:
-                    view = _context.LayoutInflater.Inflate(Resource.Layout.SettingListRow, null);
-                    view.FindViewById<TextView>(Resource.Id.value).Text = item.StringValue;
+                case SettingTypeEnum.PumpRunTime:
+                    view = _context.LayoutInflater.Inflate(Resource.Layout.StatusItem, null);
+                    view.FindViewById<TextView>(Resource.Id.statusItemValue).Text = item.StringValue;
                     view.LongClick += (sender, e) =>
                     {
                         FragmentTransaction ft = _context.FragmentManager.BeginTransaction();
@@ -347,9 +347,9 @@ namespace EzConnectMobile_Droid
                         newFragment.Show(ft, "Erase_Pump_Runtime");
                     };
                     break;
-                case SettingTypeEnum.LongClickCapacitorCount:
-                    view = _context.LayoutInflater.Inflate(Resource.Layout.SettingListRow, null);
-                    view.FindViewById<TextView>(Resource.Id.value).Text = item.StringValue;
+                case SettingTypeEnum.PumpCycleCount:
+                    view = _context.LayoutInflater.Inflate(Resource.Layout.StatusItem, null);
+                    view.FindViewById<TextView>(Resource.Id.statusItemValue).Text = item.StringValue;
                     view.LongClick += (sender, e) =>
                     {
                         FragmentTransaction ft = _context.FragmentManager.BeginTransaction();
@@ -358,10 +358,10 @@ namespace EzConnectMobile_Droid
                     };
                     break;
 
-                case SettingTypeEnum.LongClickAlarmState:
+                case SettingTypeEnum.HoaState:
                     {
-                        view = _context.LayoutInflater.Inflate(Resource.Layout.SettingListRowBooleanSetting, null);
-                        textView = view.FindViewById<TextView>(Resource.Id.value);
+                        view = _context.LayoutInflater.Inflate(Resource.Layout.StatusItemOffHandAuto, null);
+                        textView = view.FindViewById<TextView>(Resource.Id.statusItemValue);
                         textView.Text = item.StringValue;
                         textView.SetTextColor(Color.White);
                         int state = Convert.ToInt32(item.Value);
@@ -376,18 +376,18 @@ namespace EzConnectMobile_Droid
                         };
                     }
                     break;
-                case SettingTypeEnum.ClickPhaseType:
-                case SettingTypeEnum.ClickDurationType:
-                case SettingTypeEnum.ClickControlMode:
-                case SettingTypeEnum.ClickPhaseReversal:
-                case SettingTypeEnum.ClickLevelUnits:
-                case SettingTypeEnum.ClickSensorType:
-                    view = _context.LayoutInflater.Inflate(Resource.Layout.SettingListRow, null);
-                    textView = view.FindViewById<TextView>(Resource.Id.value);
+                case SettingTypeEnum.PumpingOperation:
+                case SettingTypeEnum.PumpConfiguration:
+                case SettingTypeEnum.PumpingDirection:
+                case SettingTypeEnum.PumpSequence:
+                case SettingTypeEnum.SensorUnits:
+                case SettingTypeEnum.LevelTransmitter:
+                    view = _context.LayoutInflater.Inflate(Resource.Layout.StatusItem, null);
+                    textView = view.FindViewById<TextView>(Resource.Id.statusItemValue);
                     textView.Text = item.StringValue;
                     view.Click += (object sender, EventArgs e) =>
                     {
-                        if(item.SettingItemType == SettingTypeEnum.ClickLevelUnits || item.SettingItemType == SettingTypeEnum.ClickSensorType)
+                        if(item.SettingItemType == SettingTypeEnum.SensorUnits || item.SettingItemType == SettingTypeEnum.LevelTransmitter)
                         {
                             FinishEditLevelSettings();
                         }
@@ -397,13 +397,13 @@ namespace EzConnectMobile_Droid
                         }
                         FragmentTransaction ft = _context.FragmentManager.BeginTransaction();
                         SelectionDialogFragement newFragment = new SelectionDialogFragement(textView, item);
-                        if(item.SettingItemType == SettingTypeEnum.ClickLevelUnits)
+                        if(item.SettingItemType == SettingTypeEnum.SensorUnits)
                         {
                             fromUnits = (UnitsOfMeasureEnum)_items[0].Value;
                         }
                         newFragment.Show(ft, "dialog_fragment");
                     };
-                    if(item.SettingItemType == SettingTypeEnum.ClickLevelUnits)
+                    if(item.SettingItemType == SettingTypeEnum.SensorUnits)
                     {
                         _items[1].Units = (UnitsOfMeasureEnum)_items[0].Value;
                         textView.AfterTextChanged += textView_AfterTextChangedSensorUnits;
@@ -413,11 +413,11 @@ namespace EzConnectMobile_Droid
                         textView.AfterTextChanged += textView_AfterTextChanged;
                     }
                     break;
-                case SettingTypeEnum.NumberFieldRuntime:
-                    view = _context.LayoutInflater.Inflate(Resource.Layout.StatusListRowNumberField, null);
-                    numberField = view.FindViewById<EditText>(Resource.Id.Num3);
+                case SettingTypeEnum.SensorNumber:
+                    view = _context.LayoutInflater.Inflate(Resource.Layout.StatusItemNumber, null);
+                    numberField = view.FindViewById<EditText>(Resource.Id.statusItemNumberTextField);
                     numberField.InputType = Android.Text.InputTypes.ClassNumber;
-                    if((UnitsOfMeasureEnum)_items[0].Value == UnitsOfMeasureEnum.mm)
+                    if((UnitsOfMeasureEnum)_items[0].Value == UnitsOfMeasureEnum.TenthsOfInches)
                     {
                         numberField.InputType |= Android.Text.InputTypes.NumberFlagDecimal;
                         numberField.Text = item.StringValue;
@@ -440,17 +440,17 @@ namespace EzConnectMobile_Droid
                     };
                     break;
                 default:
-                    view = _context.LayoutInflater.Inflate(Resource.Layout.SettingListRow, null);
-                    view.FindViewById<TextView>(Resource.Id.value).Text = item.StringValue;
+                    view = _context.LayoutInflater.Inflate(Resource.Layout.StatusItem, null);
+                    view.FindViewById<TextView>(Resource.Id.statusItemValue).Text = item.StringValue;
                     break;
             }
 
-            TextView tv = view.FindViewById<TextView>(Resource.Id.label);
+            TextView tv = view.FindViewById<TextView>(Resource.Id.statusItemLabel);
             tv.Text = item.Label;
             switch (item.SettingId)
             {
                 // 0 - x
-                case SettingIdEnum.OperatingRange:
+                case SettingIdEnum.OpRange:
                     {
                         tv.Text = "Gauge Range (0 - " + DisplayValue(OpRangeMax) + ")";
                     }
@@ -472,7 +472,7 @@ namespace EzConnectMobile_Droid
                     break;
 
                 // MaxRuntime - xxx
-                case SettingIdEnum.MaxRuntime:
+                case SettingIdEnum.OverrideLevel:
                     {
                         tv.Text = EzConnectStatus.Instance.GetModifiedLabel(item.SettingId);
                         // Demand + Simplex
@@ -495,7 +495,7 @@ namespace EzConnectMobile_Droid
                     tv.Text = "Alarm Setpoint (" + DisplayValue(AlarmLevelMin) + " - " + DisplayValue(AlarmLevelMax) + ")";
                     break;
 
-                case SettingIdEnum.AlternatePumps:
+                case SettingIdEnum.PumpSequence:
                     {
                         if(simplex)
                         {
@@ -510,10 +510,10 @@ namespace EzConnectMobile_Droid
                     }
                     break;
 
-                case SettingIdEnum.FlushBeforePumping:
-                case SettingIdEnum.FlushIn:
-                case SettingIdEnum.FlushInterval:
-                case SettingIdEnum.FlushDuration:
+                case SettingIdEnum.TimeDoseOnTime:
+                case SettingIdEnum.TimeDoseOffTime:
+                case SettingIdEnum.OverrideTDOnTime:
+                case SettingIdEnum.OverrideTDOffTime:
                     // Both Demand and Simplex
                     if(demand)
                     {
@@ -659,7 +659,7 @@ namespace EzConnectMobile_Droid
 
             switch(item.SettingId)
             {
-                case SettingIdEnum.OperatingRange:
+                case SettingIdEnum.OpRange:
                     {
                         updated = VerifyMinMax(ref changedText, 0, OpRangeMax);
                     }
@@ -677,7 +677,7 @@ namespace EzConnectMobile_Droid
                     }
                     break;
 
-                case SettingIdEnum.MaxRuntime: 
+                case SettingIdEnum.OverrideLevel: 
                     {
                         updated = VerifyMinMax(ref changedText, OverrideLevelMin, OverrideLevelMax);
                     }
@@ -696,7 +696,7 @@ namespace EzConnectMobile_Droid
         {
             string format = "F0";
             UnitsOfMeasureEnum unit = (UnitsOfMeasureEnum)_items[0].Value;
-            if(unit == UnitsOfMeasureEnum.mm)
+            if(unit == UnitsOfMeasureEnum.TenthsOfInches)
             {
                 format = "F1";
             }
