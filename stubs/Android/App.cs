@@ -36,6 +36,7 @@ namespace Android.App
 
     public class Activity : Context
     {
+        readonly Host _host = Host.Current;
         View _content;
 
         public Activity()
@@ -97,12 +98,12 @@ namespace Android.App
 
         public void RunOnUiThread(Action action)
         {
-            Host.Current.Post(action);
+            _host.Post(action);
         }
 
         public void StartActivityForResult(Intent intent, int requestCode)
         {
-            Host.Current.Start(this, intent, requestCode);
+            _host.Start(this, intent, requestCode);
         }
 
         public void SetResult(Result resultCode)
@@ -118,7 +119,7 @@ namespace Android.App
 
         public void Finish()
         {
-            Host.Current.Finish(this);
+            _host.Finish(this);
         }
 
         protected virtual void OnCreate(Bundle savedInstanceState)

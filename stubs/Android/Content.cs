@@ -244,7 +244,10 @@ namespace Android.Content.Res
 
         internal int IdOf(string kind, string name)
         {
-            return (int)_resource.GetNestedType(kind).GetField(name).GetRawConstantValue();
+            var field = _resource.GetNestedType(kind).GetField(name);
+            if (field == null)
+                throw new ArgumentException("no " + kind + " " + name);
+            return (int)field.GetRawConstantValue();
         }
 
         internal string LayoutFile(int id)

@@ -128,7 +128,7 @@ namespace Android.App
             catch (Exception e)
             {
                 lock (_notes)
-                    _notes.Add("error: " + e);
+                    _notes.Add("error: " + (e is ArgumentException ? e.Message : e.ToString()));
             }
         }
 
@@ -252,6 +252,8 @@ namespace Android.App
             string id = words.Length > 1 ? words[1] : null;
             string text = words.Length > 2 ? rest.Substring(id.Length + 1) : "";
             Dialog dialog = TopDialog;
+            if (dialog == null && (words[0] == "press" || words[0] == "pick" || words[0] == "enter"))
+                throw new ArgumentException("no dialog is open");
             switch (words[0])
             {
                 case "show":
@@ -298,7 +300,9 @@ namespace Android.App
                         pager.OnTouchEvent(swipe);
                     break;
                 case "press":
-                    var button = dialog.Buttons.First(b => b.Value.Key == rest);
+                    var button = dialog.Buttons.FirstOrDefault(b => b.Value.Key == rest);
+                    if (button.Value.Key == null)
+                        throw new ArgumentException("no button " + rest);
                     dialog.Dismiss();
                     if (button.Value.Value != null)
                         button.Value.Value(dialog, new DialogClickEventArgs(new[] { -2, -3, -1 }[button.Key]));
@@ -353,7 +357,10 @@ namespace Android.App
         {
             int value = Resources.IdOf("Id", id);
             var dialog = TopDialog;
-            return Shown(dialog == null ? null : dialog.View).Concat(Shown(Top.Content)).First(v => v.Id == value);
+            var view = Shown(dialog == null ? null : dialog.View).Concat(Shown(Top.Content)).FirstOrDefault(v => v.Id == value);
+            if (view == null)
+                throw new ArgumentException("no view " + id + " on the screen");
+            return view;
         }
 
         TextView Edit(string id)
@@ -426,7 +433,7 @@ namespace Android.App
                 {
                     string line = string.Join(" | ", Shown(child).OfType<TextView>().Select(t => t.Text));
                     if (line.Length > 0)
-                        screen.AppendLine(indent + "  " + row + ") " + line);
+                        screen.AppendLine(indent + "  " + row + ") " + line.Replace("\n", "\n" + indent + "     "));
                     row++;
                 }
             }
