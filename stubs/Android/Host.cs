@@ -110,7 +110,7 @@ namespace Android.App
                 Enqueue(action);
         }
 
-        void Enqueue(Action action)
+        internal void Enqueue(Action action)
         {
             lock (_queue)
             {
@@ -366,7 +366,7 @@ namespace Android.App
         TextView Edit(string id)
         {
             var edit = Focus as TextView;
-            if (edit == null || edit.Id != Resources.IdOf("Id", id))
+            if (edit == null || edit.Id != Resources.IdOf("Id", id) || !Shown(Top.Content).Contains(edit))
             {
                 edit = (TextView)Find(id);
                 edit.RequestFocus();

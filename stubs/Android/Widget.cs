@@ -159,10 +159,11 @@ namespace Android.Widget
         }
     }
 
-    // Asks its adapter for every row when the adapter is set or its data changes
+    // Asks its adapter for every row at the next layout pass after the adapter is set or its data changes
     public class ListView : AdapterView
     {
         BaseAdapter _adapter;
+        bool _layoutRequested;
 
         public ListView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
@@ -176,19 +177,26 @@ namespace Android.Widget
             set
             {
                 if (_adapter != null)
-                    _adapter.Changed -= Layout;
+                    _adapter.Changed -= RequestLayout;
                 _adapter = value;
                 if (_adapter != null)
-                    _adapter.Changed += Layout;
-                Layout();
+                    _adapter.Changed += RequestLayout;
+                RequestLayout();
             }
         }
 
-        void Layout()
+        void RequestLayout()
         {
-            Views.Clear();
-            for (int i = 0; _adapter != null && i < _adapter.Count; i++)
-                Views.Add(_adapter.GetView(i, null, this));
+            if (_layoutRequested)
+                return;
+            _layoutRequested = true;
+            Host.Current.Enqueue(() =>
+            {
+                _layoutRequested = false;
+                Views.Clear();
+                for (int i = 0; _adapter != null && i < _adapter.Count; i++)
+                    Views.Add(_adapter.GetView(i, null, this));
+            });
         }
 
         internal void PerformItemClick(int position)
