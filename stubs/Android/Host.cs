@@ -226,7 +226,9 @@ namespace Android.App
             switch (words[0])
             {
                 case "wait":
-                    Thread.Sleep((int)(double.Parse(rest) * 1000));
+                    double seconds;
+                    if (double.TryParse(rest, out seconds))
+                        Thread.Sleep((int)(seconds * 1000));
                     break;
                 case "quit":
                     Send(() =>
@@ -247,8 +249,17 @@ namespace Android.App
             return Screen();
         }
 
+        // Layout passes still waiting run before the screen is used
+        void Layout()
+        {
+            if (_activities.Count > 0 && Top.Content != null)
+                foreach (var list in Top.Content.All.OfType<ListView>().ToList())
+                    list.Layout();
+        }
+
         void Do(string[] words, string rest)
         {
+            Layout();
             string id = words.Length > 1 ? words[1] : null;
             string text = words.Length > 2 ? rest.Substring(id.Length + 1) : "";
             Dialog dialog = TopDialog;
@@ -386,6 +397,7 @@ namespace Android.App
 
         void Print(StringBuilder screen)
         {
+            Layout();
             if (_activities.Count > 0)
             {
                 screen.AppendLine("== " + Top.GetType().Name);

@@ -190,13 +190,17 @@ namespace Android.Widget
             if (_layoutRequested)
                 return;
             _layoutRequested = true;
-            Host.Current.Enqueue(() =>
-            {
-                _layoutRequested = false;
-                Views.Clear();
-                for (int i = 0; _adapter != null && i < _adapter.Count; i++)
-                    Views.Add(_adapter.GetView(i, null, this));
-            });
+            Host.Current.Enqueue(Layout);
+        }
+
+        internal void Layout()
+        {
+            if (!_layoutRequested)
+                return;
+            _layoutRequested = false;
+            Views.Clear();
+            for (int i = 0; _adapter != null && i < _adapter.Count; i++)
+                Views.Add(_adapter.GetView(i, null, this));
         }
 
         internal void PerformItemClick(int position)
