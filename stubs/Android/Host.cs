@@ -319,6 +319,8 @@ namespace Android.App
                         button.Value.Value(dialog, new DialogClickEventArgs(new[] { -2, -3, -1 }[button.Key]));
                     break;
                 case "pick":
+                    if (dialog.ItemClick == null)
+                        throw new ArgumentException("no items in the dialog");
                     int which = int.Parse(id);
                     if (dialog.CheckedItem < 0)
                         dialog.Dismiss();
