@@ -98,11 +98,6 @@ namespace PanelStandIn
             get { return DateTime.Now + _clockOffset; }
         }
 
-        public int EventCount
-        {
-            get { lock (_lock) return _events.Count; }
-        }
-
         public int ServiceCount
         {
             get { lock (_lock) return _services.Count; }
@@ -191,7 +186,7 @@ namespace PanelStandIn
                     loggedIn = payload.Skip(2).Select(b => (char)b).SequenceEqual(pin.Take(payload[1]));
                     if (!loggedIn)
                         return Error(function, WRONG_PIN);
-                    Log(_services, SERVICE_RECORDS, PackedClock());
+                    Log(_services, SERVICE_RECORDS, ClockBytes());
                     Report("PIN login");
                 }
                 else if (!loggedIn)
@@ -285,7 +280,7 @@ namespace PanelStandIn
             }
             // Redundant stop float count: the stand-in has no floats
             record.AddRange(new byte[] { 0, 0 });
-            return record.Concat(BitConverter.GetBytes(PackedClock()).Reverse()).ToArray();
+            return record.Concat(ClockBytes()).ToArray();
         }
 
         static void Log(List<byte[]> log, int size, byte[] record)
@@ -295,16 +290,16 @@ namespace PanelStandIn
             log.Add(record);
         }
 
-        static void Log(List<byte[]> log, int size, int date)
-        {
-            Log(log, size, BitConverter.GetBytes(date).Reverse().ToArray());
-        }
-
         // year-2000 << 10 | day << 5 | hour, then month << 12 | minute << 6 | second
         int PackedClock()
         {
             var now = Clock;
             return ((now.Year - 2000) << 10 | now.Day << 5 | now.Hour) << 16 | now.Month << 12 | now.Minute << 6 | now.Second;
+        }
+
+        byte[] ClockBytes()
+        {
+            return BitConverter.GetBytes(PackedClock()).Reverse().ToArray();
         }
 
         void Report(string taken)
