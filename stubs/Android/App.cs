@@ -263,9 +263,19 @@ namespace Android.App
             Host.Current.ShowDialog(this);
         }
 
+        public event EventHandler CancelEvent;
+
         public void Dismiss()
         {
             Host.Current.DismissDialog(this);
+        }
+
+        // Back or a touch outside a cancelable dialog
+        internal void Cancel()
+        {
+            Dismiss();
+            if (CancelEvent != null)
+                CancelEvent(this, EventArgs.Empty);
         }
     }
 
@@ -380,7 +390,7 @@ namespace Android.App
 
         public static ProgressDialog Show(Context context, string title, string message, bool indeterminate)
         {
-            var dialog = new ProgressDialog(context) { Title = title, Message = message, Indeterminate = indeterminate };
+            var dialog = new ProgressDialog(context) { Title = title, Message = message, Indeterminate = indeterminate, Cancelable = false };
             dialog.Show();
             return dialog;
         }
@@ -388,7 +398,15 @@ namespace Android.App
 
     public class DialogFragment
     {
+        Dialog _dialog;
+
+        public DialogFragment()
+        {
+            ShowsDialog = true;
+        }
+
         public Activity Activity { get; private set; }
+        public bool ShowsDialog { get; set; }
 
         public Resources Resources
         {
@@ -400,11 +418,23 @@ namespace Android.App
             return new Dialog();
         }
 
+        public virtual void OnCreate(Bundle savedInstanceState)
+        {
+        }
+
         public int Show(FragmentTransaction transaction, string tag)
         {
             Activity = transaction.Activity;
-            OnCreateDialog(null).Show();
+            OnCreate(null);
+            if (ShowsDialog)
+                (_dialog = OnCreateDialog(null)).Show();
             return 0;
+        }
+
+        public void Dismiss()
+        {
+            if (_dialog != null)
+                _dialog.Dismiss();
         }
     }
 

@@ -66,9 +66,10 @@ namespace Android.Bluetooth
             _port = port;
         }
 
+        // As Android's Bluetooth input stream, it cannot time out (a buffer of one byte passes every read straight through)
         public Stream InputStream
         {
-            get { return _client.GetStream(); }
+            get { return new BufferedStream(_client.GetStream(), 1); }
         }
 
         public Stream OutputStream

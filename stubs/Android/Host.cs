@@ -335,7 +335,7 @@ namespace Android.App
                     if (dialog != null)
                     {
                         if (dialog.Cancelable)
-                            dialog.Dismiss();
+                            dialog.Cancel();
                     }
                     else
                         Top.Finish();
@@ -407,6 +407,8 @@ namespace Android.App
                 if (tabs.Count > 0)
                     screen.AppendLine("tabs: " + string.Join(" | ", tabs.Select((t, i) => i == Top.ActionBar.SelectedNavigationIndex ? "[" + t.Text + "]" : t.Text)));
                 Print(Top.Content, screen, "");
+                if ((Top.Window.Flags & WindowManagerFlags.KeepScreenOn) != 0)
+                    screen.AppendLine("(screen kept on)");
             }
             var dialog = TopDialog;
             if (dialog != null)

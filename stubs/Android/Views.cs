@@ -61,8 +61,11 @@ namespace Android.Views
         {
         }
 
+        internal WindowManagerFlags Flags { get; private set; }
+
         public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask)
         {
+            Flags = Flags & ~mask | flags & mask;
         }
     }
 
@@ -93,6 +96,10 @@ namespace Android.Views
         }
 
         public View(Context context, IAttributeSet attrs) : this(context)
+        {
+        }
+
+        public View(Context context, IAttributeSet attrs, int defStyleAttr) : this(context, attrs)
         {
         }
 

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using EzConnectMobile_Base;
 using PanelStandIn;
 using Xunit;
@@ -51,14 +53,30 @@ namespace EzConnect.Tests
         }
 
         [Fact]
-        public void CancelAtThePinPromptEndsOnTheFirstTab()
+        public void SilentPanelEndsOnTheFirstTab()
+        {
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            using (var phone = new Phone("EZ Panel|00:11:22:33:44:55|" + ((IPEndPoint)silent.LocalEndpoint).Port))
+            {
+                phone.Connect(Phone.Pin);
+                phone.WaitFor("-- dialog: Connection Error");
+                Assert.Contains("tabs: [Panel Connection] |", phone.Screen);
+            }
+            silent.Stop();
+        }
+
+        [Theory]
+        [InlineData("press Cancel")]
+        [InlineData("back")]
+        public void CancelAtThePinPromptEndsOnTheFirstTab(string cancel)
         {
             using (var phone = new Phone("EZ Panel|00:11:22:33:44:55|7001"))
             {
                 phone.Run("tap selectButton");
                 phone.Run("tap paired_devices 0");
                 phone.WaitFor("-- dialog: Enter PIN");
-                phone.Run("press Cancel");
+                phone.Run(cancel);
                 phone.WaitUntil(() => !phone.Run("show").Contains("dialog"), "the prompts to close");
                 Assert.Contains("tabs: [Panel Connection] |", phone.Screen);
             }
@@ -139,6 +157,7 @@ namespace EzConnect.Tests
                 Assert.Equal(DateTime.Now.Day, (log[50 + 44] << 8 | log[50 + 45]) >> 6 & 31);
                 Assert.Equal(DateTime.Now.Month, log[50 + 47] & 15);
                 Assert.Equal(26, log[100 + 45] & 63);
+                phone.WaitUntil(() => !phone.Run("show").Contains("(screen kept on)"), "the screen to be let go");
             }
         }
 
@@ -166,6 +185,13 @@ namespace EzConnect.Tests
                 string screen = phone.Run("tab 2");
                 Assert.Contains("Pump1ListView:\n  0) Pump 1 | IDLE", screen);
                 Assert.DoesNotContain("Pump 2", screen);
+
+                // Pages made while simplex show pump 2 once the settings are duplex
+                phone.Run("rotate");
+                phone.Run("tab 3");
+                phone.Run("tap PumpSettingsListView 1");
+                phone.Run("pick 1");
+                Assert.Contains("Pump2ListView:\n  0) Pump 2 | IDLE", phone.Run("tab 2"));
             }
         }
 

@@ -29,6 +29,8 @@ namespace EzConnect.Tests
                 phone.Run("tap PumpSettingsListView 5");
                 phone.Run("key statusItemNumberTextField 000000");
                 Assert.Contains("5) Timed Dose Off Interval | 01:00:00", phone.Run("done statusItemNumberTextField"));
+                phone.Run("key statusItemNumberTextField 009");
+                Assert.Contains("5) Timed Dose Off Interval | 01:00:00", phone.Run("done statusItemNumberTextField"));
 
                 phone.Run("tap PumpSettingsListView 1");
                 screen = phone.Run("pick 0");
@@ -61,6 +63,9 @@ namespace EzConnect.Tests
                 phone.Run("tap CLevelSettingsListView 6");
                 phone.Run("type statusItemNumberTextField 1");
                 Assert.Contains("6) Stop Level Setpoint (8 - 50) | 8", phone.Run("done statusItemNumberTextField"));
+                phone.Run("tap CLevelSettingsListView 3");
+                phone.Run("type statusItemNumberTextField");
+                Assert.Contains("3) Alarm Setpoint (8 - 254) | 8", phone.Run("done statusItemNumberTextField"));
             }
         }
 
@@ -151,7 +156,7 @@ namespace EzConnect.Tests
                 phone.Run("press Ok");
 
                 phone.Run("tap saveSettingsButton");
-                phone.Run("enter tank a");
+                phone.Run("enter tank_a");
                 phone.Run("press Save");
                 phone.Run("tap PumpSettingsListView 3");
                 phone.Run("pick 1");
@@ -168,9 +173,9 @@ namespace EzConnect.Tests
                 phone.Run("tap loadSettingsButton");
                 phone.Run("pick 0");
                 phone.Run("press Delete");
-                Assert.Contains("Are you sure you want to delete the file: tank a", phone.Screen);
+                Assert.Contains("Are you sure you want to delete the file: tank_a", phone.Screen);
                 phone.Run("press Yes");
-                Assert.False(File.Exists(Path.Combine(phone.Home, "Documents", "tank a_PumpSettings.EZI")));
+                Assert.False(File.Exists(Path.Combine(phone.Home, "Documents", "tank_a_PumpSettings.EZI")));
 
                 File.WriteAllText(Path.Combine(phone.Home, "Documents", "bad_CLevelSettings.EZI"), "not xml");
                 phone.Run("tap loadSettingsButton");

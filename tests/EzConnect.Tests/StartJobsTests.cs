@@ -65,6 +65,8 @@ namespace EzConnect.Tests
             {
                 Assert.Contains("== DeviceListActivity", phone.Run("tap selectButton"));
                 Assert.Contains(shown, phone.Screen);
+                if (!shown.Contains("Tank B"))
+                    Assert.Contains(shown, phone.Run("tap paired_devices 0"));
                 string back = phone.Run("back");
                 Assert.Contains("== MainActivity", back);
                 Assert.DoesNotContain("dialog", back);

@@ -14,6 +14,7 @@ namespace EzConnectMobile_Droid
     {
         const int READ_BLUETOOTH_SLEEP_INTERVAL = 1000;
         static bool _readLoopToggle = false;
+        static int _readLoopCount = 0;
 
         int _packetSentCount = 0;
         int _packetFailedCount = 0;
@@ -193,13 +194,15 @@ namespace EzConnectMobile_Droid
         /// </summary>
         private void UpdateThread()
         {
+            // A loop started before the last one ends at its next turn
+            int loop = ++_readLoopCount;
             new Thread(new ThreadStart(delegate()
             {
                 int start = 3;  //MODE_HANDLE
                 int time = 0;
                 bool bClockSynced = false;
 
-                while (_readLoopToggle)
+                while (_readLoopToggle && loop == _readLoopCount)
                 {
                     if (!CommManager.Instance.LoadingData)
                     {

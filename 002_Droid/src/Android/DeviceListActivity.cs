@@ -21,7 +21,7 @@ namespace EzConnectMobile_Droid
         public const string EXTRA_DEVICE_NAME = "device_name";
 
         private BluetoothAdapter btAdapter;
-        private static ArrayAdapter<string> pairedDevicesArrayAdapter;
+        private ArrayAdapter<string> pairedDevicesArrayAdapter;
 
         protected override void OnCreate(Bundle bundle)
         {
@@ -73,6 +73,9 @@ namespace EzConnectMobile_Droid
         {
             // Get the device MAC address, which is the last 17 chars in the View
             string info = ((e.View as TextView).Text).ToString();
+            // The row saying Bluetooth is off or nothing is paired holds no device
+            if (!info.Contains("\n"))
+                return;
             string aName = info.Substring(0, info.Length - 18);
             string address = info.Substring(info.Length - 17);
 

@@ -24,9 +24,9 @@ namespace EzConnectMobile_Droid
             if (pump1ListView != null)
                 pump1ListView.Adapter = new StatusItemAdapter(Activity, EzConnectStatus.Instance.Pump1Status);
 
+            pump2ListView = view.FindViewById<ListView>(Resource.Id.Pump2ListView);
             if (!EzConnectStatus.Instance.IsSimplex)
             {
-                pump2ListView = view.FindViewById<ListView>(Resource.Id.Pump2ListView);
                 if (pump2ListView != null)
                     pump2ListView.Adapter = new StatusItemAdapter(Activity, EzConnectStatus.Instance.Pump2Status);
             }

@@ -14,11 +14,24 @@ namespace EzConnectMobile_Droid
         string _title;
         string _message;
         SettingItem _item;
+        public ConfirmationDialog()
+        {
+        }
         public ConfirmationDialog(string title, string message, SettingItem item)
         {
             this._title = title;
             this._message = message;
             this._item = item;
+        }
+        public override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            // Rebuilt by the system without the pump value it asks about: nothing to confirm
+            if (this._item == null)
+            {
+                this.ShowsDialog = false;
+                this.Dismiss();
+            }
         }
         public override Dialog OnCreateDialog(Bundle savedInstanceState)
         {

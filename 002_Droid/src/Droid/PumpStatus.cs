@@ -125,7 +125,7 @@ namespace EzConnectMobile_Droid
 					CommManager.Instance.LoadingData = false;
 					// Clear the lock on the screen setting
 					this.Activity.RunOnUiThread(() =>
-						MainActivity.currentMainActivity.Window.SetFlags(WindowManagerFlags.KeepScreenOn, 0));
+						MainActivity.currentMainActivity.Window.SetFlags(0, WindowManagerFlags.KeepScreenOn));
 				});
 				t.Start();
 			};
@@ -228,8 +228,8 @@ namespace EzConnectMobile_Droid
 
 			var dtNow = DateTime.Now;
 			crc = (ushort)(dtNow.Hour * 2048); 
-			crc += (ushort)(DateTime.Now.Day * 64); 
-			crc += (ushort)(DateTime.Now.Year - 2000);
+			crc += (ushort)(dtNow.Day * 64); 
+			crc += (ushort)(dtNow.Year - 2000);
 
 			return crc;
 		}
@@ -239,8 +239,8 @@ namespace EzConnectMobile_Droid
 
 			var dtNow = DateTime.Now;
 			crc = (ushort)(dtNow.Second * 1024); 
-			crc += (ushort)(DateTime.Now.Minute * 32); 
-			crc += (ushort)(DateTime.Now.Month);
+			crc += (ushort)(dtNow.Minute * 32); 
+			crc += (ushort)(dtNow.Month);
 
 			return crc;
 		}

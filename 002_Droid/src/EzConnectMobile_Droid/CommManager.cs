@@ -354,6 +354,9 @@ namespace EzConnectMobile_Droid
                     Stream input = _socket.InputStream;
                     if (input.CanTimeout)
                         input.ReadTimeout = RESPONSE_TIMEOUT;
+                    // A stream that cannot time out (Android's Bluetooth one) is ended by closing the link
+                    var socket = _socket;
+                    using var timer = input.CanTimeout ? null : new System.Threading.Timer(state => socket.Close(), null, RESPONSE_TIMEOUT, System.Threading.Timeout.Infinite);
                     var answer = new List<byte>(ReadBytes(input, 2));
                     if (answer[1] == (function | 0x80))
                         answer.AddRange(ReadBytes(input, 1));

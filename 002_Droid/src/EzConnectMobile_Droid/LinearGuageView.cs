@@ -131,7 +131,7 @@ namespace EzConnectMobile_Droid
         }
 
         public LinearGuageView(Context context, IAttributeSet attr, int defStyle)
-            : base(context, attr)
+            : base(context, attr, defStyle)
         {
             Initialize();
         }

@@ -17,10 +17,25 @@ namespace EzConnectMobile_Droid
         string _title;
         string[] _selectionArray;
 
+        public SelectionDialogFragement()
+        {
+        }
+
         public SelectionDialogFragement(TextView textView, SettingItem item)
         {
             _textView = textView;
             _item = item;
+        }
+
+        public override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            // Rebuilt by the system without the row it edits: nothing to select for
+            if (_item == null)
+            {
+                ShowsDialog = false;
+                Dismiss();
+            }
         }
 
         private void SetDialogType()

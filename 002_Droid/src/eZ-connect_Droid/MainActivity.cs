@@ -160,9 +160,10 @@ namespace EzConnectMobile_Droid
 			dialog.SetCancelable(false);
 			dialog.Show();
 
-            lock(CommManager.Instance.CommLock) {
 			    ThreadStart start = delegate
 			    {
+				    // The panel link is held for the whole apply
+				    lock(CommManager.Instance.CommLock)
 				    if (_pumpSettingsViewPagerFragment.ApplyChanges() && _cLevelSettingsViewPagerFragment.ApplyChanges())
 				    {
                         CommManager.Instance.ReadAll();
@@ -198,7 +199,6 @@ namespace EzConnectMobile_Droid
 				    
 			    };
 			    new Thread(start).Start();
-            }
         }
 
         public override void OnConfigurationChanged(Android.Content.Res.Configuration newConfig)
@@ -280,7 +280,7 @@ namespace EzConnectMobile_Droid
                 {
                     string[] fileName = fileSystemInfo.Name.Split('_');
 
-                    _selectionArray.Add(fileName[0]);
+                    _selectionArray.Add(string.Join("_", fileName, 0, fileName.Length - 1));
 
                 }
             }
@@ -333,10 +333,11 @@ namespace EzConnectMobile_Droid
 
             alert_menu.SetPositiveButton("Load", (o2, e2) =>
             {
+                StreamReader sr = null;
                 try
                 {
                     filename = Path.Combine(documents, _selectionArray[selection] + "_CLevelSettings.EZI");
-                    StreamReader sr = new StreamReader(filename);
+                    sr = new StreamReader(filename);
                     XmlSerializer ser = new XmlSerializer(typeof(CLevelSettingsClass));
                     _cLevelSettingsViewPagerFragment.LevelSettings = (CLevelSettingsClass)ser.Deserialize(sr);
                     sr.Close();
@@ -352,6 +353,7 @@ namespace EzConnectMobile_Droid
                 }
                 catch (Exception e3)
                 {
+                    if (sr != null) sr.Close();
                     var alert = new AlertDialog.Builder(this);
                     alert.SetTitle("Load Settings Error");
                     alert.SetMessage("Error " + e3.Message + "trying to load file: " + filename);
@@ -546,7 +548,8 @@ namespace EzConnectMobile_Droid
                                         else pin = input.Text + new string('\x0000',pin_length-input.Text.Length);
                                     });
                                 alert.Create();
-                                alert.Show();
+                                // Back or a touch outside the prompt cancels it as the Cancel button does
+                                alert.Show().CancelEvent += delegate { pin = "\0"; };
                             });
 
                         while (pin == "")
@@ -611,7 +614,7 @@ namespace EzConnectMobile_Droid
                         nRetry = 3;
                         while (nRetry-- > 0 && !CommManager.Instance.WritePin(pin)) ;
 
-                        if (nRetry <= 0)
+                        if (nRetry < 0)
                         {
                             pin = "";
                             CommManager.Instance.ActivePIN = pin;
@@ -658,6 +661,7 @@ namespace EzConnectMobile_Droid
                                 }
                                 else
                                 {
+                                    CommManager.Instance.LoadingData = false;
                                     dialog.Dismiss();
                                     RunOnUiThread(()=>
                                         {

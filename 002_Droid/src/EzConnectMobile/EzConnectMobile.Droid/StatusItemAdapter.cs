@@ -298,6 +298,10 @@ namespace EzConnectMobile_Droid
                         {
                             e.Handled = false;
                         }
+                        else
+                        {
+                            value = -1;
+                        }
 
                     };
 
@@ -533,10 +537,11 @@ namespace EzConnectMobile_Droid
                     }
                     break;
             }
-            if (_textViews.Count <= position)
+            while (_textViews.Count <= position)
             {
-                _textViews.Add(textView);
+                _textViews.Add(null);
             }
+            _textViews[position] = textView;
 
             tv.TextSize = 18f;
             if(textView != null)
@@ -703,7 +708,9 @@ namespace EzConnectMobile_Droid
 
             // Check min and max values
             bool updated = false;  
-            double value = Double.Parse(changedText);
+            // A cleared field counts as 0, so it is raised to the minimum
+            double value;
+            Double.TryParse(changedText, out value);
             if(value < min)
             {
                 changedText = min.ToString(format);
@@ -728,12 +735,15 @@ namespace EzConnectMobile_Droid
         {
             for(int i = 2; i < _items.Count; ++i)
             {
-                if(_textViews[i] != null)
+                // A row not shown yet converts its setting's value
+                TextView textView = i < _textViews.Count ? _textViews[i] : null;
+                string changedText = textView != null ? textView.Text : _items[i].StringValue;
+                if(EnumHelper.ConvertUnits(ref changedText, fromUnits, toUnits))
                 {
-                    string changedText = _textViews[i].Text;
-                    if(EnumHelper.ConvertUnits(ref changedText, fromUnits, toUnits))
+                    _items[i].Value = changedText;
+                    if(textView != null)
                     {
-                        _items[i].Value = _textViews[i].Text = changedText;
+                        textView.Text = changedText;
                     }
                 }
             }
