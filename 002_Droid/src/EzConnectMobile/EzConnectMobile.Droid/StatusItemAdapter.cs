@@ -708,7 +708,7 @@ namespace EzConnectMobile_Droid
 
             // Check min and max values
             bool updated = false;  
-            // A cleared field counts as 0, so it is raised to the minimum
+            // A cleared or non-numeric field counts as 0, then is held within min and max
             double value;
             Double.TryParse(changedText, out value);
             if(value < min)
