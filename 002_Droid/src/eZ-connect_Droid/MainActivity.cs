@@ -434,9 +434,10 @@ namespace EzConnectMobile_Droid
         {
             string documents = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
 
+            StreamWriter sw = null;
             try
             {
-                StreamWriter sw = new StreamWriter(filename, false);
+                sw = new StreamWriter(filename, false);
                 XmlSerializer serializer = new XmlSerializer(typeof(CLevelSettingsClass));
                 serializer.Serialize(sw, _cLevelSettingsViewPagerFragment.LevelSettings);
                 sw.Close();
@@ -449,6 +450,7 @@ namespace EzConnectMobile_Droid
             }
             catch (Exception e3)
             {
+                if (sw != null) sw.Close();
                 var alert = new AlertDialog.Builder(this);
                 alert.SetTitle("Save Settings Error");
                 alert.SetMessage("Error " + e3.Message + " trying to create file: " + filename);

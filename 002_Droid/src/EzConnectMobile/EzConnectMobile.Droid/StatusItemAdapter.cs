@@ -554,7 +554,7 @@ namespace EzConnectMobile_Droid
 
         public void FinishEditPumpSettings()
         {
-            if (_textViews.Count == _items.Count)
+            if (_textViews.Count == _items.Count && !_textViews.Contains(null))
             { 
                 for(int i = 4; i <= 7; i++)
                 {
@@ -565,7 +565,7 @@ namespace EzConnectMobile_Droid
 
         public void FinishEditLevelSettings()
         {
-            if (_textViews.Count == _items.Count)
+            if (_textViews.Count == _items.Count && !_textViews.Contains(null))
             { 
                 for(int i = 2; i <= 6; i++)
                 {
