@@ -128,7 +128,7 @@ namespace PanelStandIn
                         new Thread(() => Serve(client)) { IsBackground = true }.Start();
                     }
                 }
-                catch (Exception e) when (e is SocketException || e is ObjectDisposedException)
+                catch (Exception e) when (e is SocketException || e is ObjectDisposedException || e is InvalidOperationException)
                 {
                 }
             }) { IsBackground = true }.Start();

@@ -21,7 +21,8 @@ namespace EzConnect.Tests
                 Assert.Contains("DeviceTime: 01/01/2026 00:00:", phone.Screen);
                 Assert.Contains("SoftwareRelease: 1.0\n", phone.Screen);
                 Assert.Contains("Stop | Level: 10 in | Start | Level: 20 in | Override | Level: 25 in | Alarm | Setpoint: 30 in | 15 in", phone.Screen);
-                Assert.Contains("  2) Run Time (hh:mm) | 12:34\n  3) Cycle Count | 1520", phone.Screen);
+                // The pump lists are filled by the first status poll
+                phone.WaitFor("  2) Run Time (hh:mm) | 12:34\n  3) Cycle Count | 1520");
                 Assert.Equal(1, phone.Panel.ServiceCount);
                 phone.Panel.Set(SettingIdEnum.OperatingMode, 1 << 4);
                 phone.WaitFor("| C Level Error |");
