@@ -198,7 +198,7 @@ namespace EzConnectMobile_Droid
             int loop = ++_readLoopCount;
             new Thread(new ThreadStart(delegate()
             {
-                int start = 3;  //MODE_HANDLE
+                int start = (int)SettingIdEnum.CurrentData;
                 int time = 0;
                 bool bClockSynced = false;
 
@@ -212,7 +212,7 @@ namespace EzConnectMobile_Droid
 
                             if (CommManager.Instance.SendHOA)
                             {
-                                CommManager.Instance.Write(17, 0);
+                                CommManager.Instance.Write((int)SettingIdEnum.Pump1HOA, 0);
                                 CommManager.Instance.ResetOperatingMode();
                                 CommManager.Instance.SendHOA = false;
                             }
@@ -226,7 +226,7 @@ namespace EzConnectMobile_Droid
 
                             if (CommManager.Instance.SyncClock)
                             {
-                                CommManager.Instance.Write(33, 0);
+                                CommManager.Instance.Write((int)SettingIdEnum.CurrentDateTime, 0);
                                 CommManager.Instance.ResetOperatingMode();
                                 bClockSynced = true;
                                 CommManager.Instance.SyncClock = false;
@@ -234,11 +234,11 @@ namespace EzConnectMobile_Droid
 
                             if (bClockSynced || ++time % 60 == 1)
                             {
-                                readResult = CommManager.Instance.Read(33);
+                                readResult = CommManager.Instance.Read((int)SettingIdEnum.CurrentDateTime);
 
                                 if (readResult)
                                 {
-                                    CommManager.Instance.TranslateRegistryToSetting(33);
+                                    CommManager.Instance.TranslateRegistryToSetting((int)SettingIdEnum.CurrentDateTime);
                                     bClockSynced = false;
                                 }
                             }

@@ -113,7 +113,7 @@ namespace EzConnectMobile_Droid
             {
                 _currentValue = value;
 
-                if ((UnitsOfMeasureEnum)((List<SettingItem>)EzConnectStatus.Instance.CLevelSettings)[0].Value == UnitsOfMeasureEnum.TenthsOfInches)
+                if ((UnitsOfMeasureEnum)EzConnectStatus.Instance.CLevelSettings[(int)LevelSettingsEnum.SensorUnits].Value == UnitsOfMeasureEnum.TenthsOfInches)
 					_currentValue /= 10.0;
                 
                 Invalidate();

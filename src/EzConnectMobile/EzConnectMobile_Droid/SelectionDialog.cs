@@ -84,7 +84,7 @@ namespace EzConnectMobile_Droid
                 .SetNegativeButton("Cancel", (o, e) => { })
                 .SetItems(_selectionArray, (o, e) =>
                 {
-                    if (_item.SettingItemType == SettingTypeEnum.HoaState && e.Which == 1)
+                    if (_item.SettingItemType == SettingTypeEnum.HoaState && e.Which == (int)PumpHoaEnum.Hand)
                     {
 						var builder2 = new AlertDialog.Builder(Activity)
 							.SetTitle("Hand HOA State")

@@ -40,12 +40,12 @@ namespace EzConnectMobile_Droid
         {
             double doubleValue = Convert.ToDouble(value);
 
-            return EnumHelper.ConvertToUnitsFromInches(doubleValue, (UnitsOfMeasureEnum)_items[0].Value);
+            return EnumHelper.ConvertToUnitsFromInches(doubleValue, (UnitsOfMeasureEnum)_items[(int)LevelSettingsEnum.SensorUnits].Value);
         }
 
         string DisplayValue(double value)
         {
-            if ((UnitsOfMeasureEnum)_items[0].Value == UnitsOfMeasureEnum.TenthsOfInches)
+            if ((UnitsOfMeasureEnum)_items[(int)LevelSettingsEnum.SensorUnits].Value == UnitsOfMeasureEnum.TenthsOfInches)
             {
                 return value.ToString("F1");
             }
@@ -81,8 +81,8 @@ namespace EzConnectMobile_Droid
         { 
             get 
             {
-                LevelTransmitterEnum levelTransmitter = (LevelTransmitterEnum)_items[1].Value;
-                double maxValue = EnumHelper.ParseLevelTransmitterFromEnum(levelTransmitter, (UnitsOfMeasureEnum)_items[0].Value);
+                LevelTransmitterEnum levelTransmitter = (LevelTransmitterEnum)_items[(int)LevelSettingsEnum.LevelTransmitter_MaxLevel].Value;
+                double maxValue = EnumHelper.ParseLevelTransmitterFromEnum(levelTransmitter, (UnitsOfMeasureEnum)_items[(int)LevelSettingsEnum.SensorUnits].Value);
 
                 return maxValue;
                 
@@ -97,7 +97,7 @@ namespace EzConnectMobile_Droid
                 double stopLevel;
                 if(EzConnectStatus.Instance.Direction == PumpingDirectionEnum.Down)
                 {
-                    stopLevel = Convert.ToDouble(_items[5].Value);
+                    stopLevel = Convert.ToDouble(_items[(int)LevelSettingsEnum.StartLevel].Value);
                     if(stopLevel > OpRangeMax)
                     {
                         stopLevel = OpRangeMax;
@@ -106,8 +106,8 @@ namespace EzConnectMobile_Droid
                 }
                 else
                 {
-                    double levelTransmitter = EnumHelper.ParseLevelTransmitterFromEnum((LevelTransmitterEnum)_items[1].Value);
-                    return EnumHelper.ConvertToUnitsFromInches(levelTransmitter,(UnitsOfMeasureEnum)_items[0].Value) - 1;
+                    double levelTransmitter = EnumHelper.ParseLevelTransmitterFromEnum((LevelTransmitterEnum)_items[(int)LevelSettingsEnum.LevelTransmitter_MaxLevel].Value);
+                    return EnumHelper.ConvertToUnitsFromInches(levelTransmitter,(UnitsOfMeasureEnum)_items[(int)LevelSettingsEnum.SensorUnits].Value) - 1;
                 }
             }
         }
@@ -122,7 +122,7 @@ namespace EzConnectMobile_Droid
                 }
                 else
                 {
-                    double stopLevel = Convert.ToDouble(_items[5].Value);
+                    double stopLevel = Convert.ToDouble(_items[(int)LevelSettingsEnum.StartLevel].Value);
                     if(stopLevel > OpRangeMax)
                     {
                         stopLevel = OpRangeMax;
@@ -144,7 +144,7 @@ namespace EzConnectMobile_Droid
                     {
                         return OpRangeMax;
                     }
-                    startLevel = Convert.ToDouble(_items[4].Value);
+                    startLevel = Convert.ToDouble(_items[(int)LevelSettingsEnum.OverrideLevel].Value);
                     if(startLevel > OpRangeMax)
                     {
                         startLevel = OpRangeMax;
@@ -153,7 +153,7 @@ namespace EzConnectMobile_Droid
                 }
                 else
                 {
-                    double stopLevel = Convert.ToDouble(_items[6].Value);
+                    double stopLevel = Convert.ToDouble(_items[(int)LevelSettingsEnum.StopLevel].Value);
                     if(stopLevel > OpRangeMax)
                     {
                         stopLevel = OpRangeMax;
@@ -170,7 +170,7 @@ namespace EzConnectMobile_Droid
                 double startLevel;
                 if(EzConnectStatus.Instance.Direction == PumpingDirectionEnum.Down)
                 {
-                    startLevel = Convert.ToDouble(_items[6].Value);
+                    startLevel = Convert.ToDouble(_items[(int)LevelSettingsEnum.StopLevel].Value);
                 }
                 else
                 {
@@ -178,7 +178,7 @@ namespace EzConnectMobile_Droid
                     {
                         return EditValue(SensorMinimum);
                     }
-                    startLevel = Convert.ToDouble(_items[4].Value);
+                    startLevel = Convert.ToDouble(_items[(int)LevelSettingsEnum.OverrideLevel].Value);
                 }
                 if(startLevel > OpRangeMax)
                 {
@@ -194,12 +194,12 @@ namespace EzConnectMobile_Droid
             {
                 if(EzConnectStatus.Instance.Direction == PumpingDirectionEnum.Down)
                 {
-                    double overrideLevel = EnumHelper.ParseLevelTransmitterFromEnum((LevelTransmitterEnum)_items[1].Value);
-                    return EnumHelper.ConvertToUnitsFromInches(overrideLevel,(UnitsOfMeasureEnum)_items[0].Value) - 1;
+                    double overrideLevel = EnumHelper.ParseLevelTransmitterFromEnum((LevelTransmitterEnum)_items[(int)LevelSettingsEnum.LevelTransmitter_MaxLevel].Value);
+                    return EnumHelper.ConvertToUnitsFromInches(overrideLevel,(UnitsOfMeasureEnum)_items[(int)LevelSettingsEnum.SensorUnits].Value) - 1;
                 }
                 else
                 {
-                    double overrideLevel = Convert.ToDouble(_items[5].Value);
+                    double overrideLevel = Convert.ToDouble(_items[(int)LevelSettingsEnum.StartLevel].Value);
                     if(overrideLevel > OpRangeMax)
                     {
                         overrideLevel = OpRangeMax;
@@ -215,7 +215,7 @@ namespace EzConnectMobile_Droid
             {
                 if(EzConnectStatus.Instance.Direction == PumpingDirectionEnum.Down)
                 {
-                    double overrideLevel = Convert.ToDouble(_items[5].Value);
+                    double overrideLevel = Convert.ToDouble(_items[(int)LevelSettingsEnum.StartLevel].Value);
                     if(overrideLevel > OpRangeMax)
                     {
                         overrideLevel = OpRangeMax;
@@ -233,8 +233,8 @@ namespace EzConnectMobile_Droid
         {
             get
             {
-                double alarmLevel = EnumHelper.ParseLevelTransmitterFromEnum((LevelTransmitterEnum)_items[1].Value);
-                return EnumHelper.ConvertToUnitsFromInches(alarmLevel, (UnitsOfMeasureEnum)_items[0].Value);
+                double alarmLevel = EnumHelper.ParseLevelTransmitterFromEnum((LevelTransmitterEnum)_items[(int)LevelSettingsEnum.LevelTransmitter_MaxLevel].Value);
+                return EnumHelper.ConvertToUnitsFromInches(alarmLevel, (UnitsOfMeasureEnum)_items[(int)LevelSettingsEnum.SensorUnits].Value);
             }
         }
 
@@ -292,7 +292,7 @@ namespace EzConnectMobile_Droid
                         {
                             maxValue = 5;
                         }
-                        value = (int)e.KeyCode - 7;
+                        value = e.KeyCode - Keycode.Num0;
 
                         if(value >= 0 && value <= maxValue)
                         {
@@ -403,13 +403,13 @@ namespace EzConnectMobile_Droid
                         SelectionDialogFragement newFragment = new SelectionDialogFragement(textView, item);
                         if(item.SettingItemType == SettingTypeEnum.SensorUnits)
                         {
-                            fromUnits = (UnitsOfMeasureEnum)_items[0].Value;
+                            fromUnits = (UnitsOfMeasureEnum)_items[(int)LevelSettingsEnum.SensorUnits].Value;
                         }
                         newFragment.Show(ft, "dialog_fragment");
                     };
                     if(item.SettingItemType == SettingTypeEnum.SensorUnits)
                     {
-                        _items[1].Units = (UnitsOfMeasureEnum)_items[0].Value;
+                        _items[(int)LevelSettingsEnum.LevelTransmitter_MaxLevel].Units = (UnitsOfMeasureEnum)_items[(int)LevelSettingsEnum.SensorUnits].Value;
                         textView.AfterTextChanged += textView_AfterTextChangedSensorUnits;
                     }
                     else
@@ -421,7 +421,7 @@ namespace EzConnectMobile_Droid
                     view = _context.LayoutInflater.Inflate(Resource.Layout.StatusItemNumber, null);
                     numberField = view.FindViewById<EditText>(Resource.Id.statusItemNumberTextField);
                     numberField.InputType = Android.Text.InputTypes.ClassNumber;
-                    if((UnitsOfMeasureEnum)_items[0].Value == UnitsOfMeasureEnum.TenthsOfInches)
+                    if((UnitsOfMeasureEnum)_items[(int)LevelSettingsEnum.SensorUnits].Value == UnitsOfMeasureEnum.TenthsOfInches)
                     {
                         numberField.InputType |= Android.Text.InputTypes.NumberFlagDecimal;
                         numberField.Text = item.StringValue;
@@ -556,7 +556,7 @@ namespace EzConnectMobile_Droid
         {
             if (_textViews.Count == _items.Count && !_textViews.Contains(null))
             { 
-                for(int i = 4; i <= 7; i++)
+                for(int i = (int)PumpSettingsEnum.TimeDoseOnTime; i <= (int)PumpSettingsEnum.OverrideTDOffTime; i++)
                 {
                     RunTimeField_Changed_process((EditText)_textViews[i],_items[i],i);
                 }
@@ -567,7 +567,7 @@ namespace EzConnectMobile_Droid
         {
             if (_textViews.Count == _items.Count && !_textViews.Contains(null))
             { 
-                for(int i = 2; i <= 6; i++)
+                for(int i = (int)LevelSettingsEnum.Gauge_OpRange; i <= (int)LevelSettingsEnum.StopLevel; i++)
                 {
                     NumberField_Changed_Process((EditText)_textViews[i], _items[i], i);
                 }
@@ -639,8 +639,8 @@ namespace EzConnectMobile_Droid
 
         void textView_AfterTextChangedSensorUnits(object sender, Android.Text.AfterTextChangedEventArgs e)
         {
-            _items[1].Units = (UnitsOfMeasureEnum)_items[0].Value;
-            ConvertAllUnits(_items[1].Units);
+            _items[(int)LevelSettingsEnum.LevelTransmitter_MaxLevel].Units = (UnitsOfMeasureEnum)_items[(int)LevelSettingsEnum.SensorUnits].Value;
+            ConvertAllUnits(_items[(int)LevelSettingsEnum.LevelTransmitter_MaxLevel].Units);
         }
 
         public void UpdateAllViews()
@@ -700,7 +700,7 @@ namespace EzConnectMobile_Droid
         bool VerifyMinMax(ref string changedText, double min, double max)
         {
             string format = "F0";
-            UnitsOfMeasureEnum unit = (UnitsOfMeasureEnum)_items[0].Value;
+            UnitsOfMeasureEnum unit = (UnitsOfMeasureEnum)_items[(int)LevelSettingsEnum.SensorUnits].Value;
             if(unit == UnitsOfMeasureEnum.TenthsOfInches)
             {
                 format = "F1";
@@ -733,7 +733,7 @@ namespace EzConnectMobile_Droid
 
         void ConvertAllUnits(UnitsOfMeasureEnum toUnits)
         {
-            for(int i = 2; i < _items.Count; ++i)
+            for(int i = (int)LevelSettingsEnum.Gauge_OpRange; i < _items.Count; ++i)
             {
                 // A row not shown yet converts its setting's value
                 TextView textView = i < _textViews.Count ? _textViews[i] : null;

@@ -116,7 +116,7 @@ namespace EzConnectMobile_Base
                                     EnumHelper.ParsePumpHoaStringFromEnum(PumpHoaEnum.Auto);
 
                         case SettingTypeEnum.SensorNumber:
-                            if ((UnitsOfMeasureEnum)EzConnectStatus.Instance.CLevelSettings[0].Value == UnitsOfMeasureEnum.TenthsOfInches)
+                            if ((UnitsOfMeasureEnum)EzConnectStatus.Instance.CLevelSettings[(int)LevelSettingsEnum.SensorUnits].Value == UnitsOfMeasureEnum.TenthsOfInches)
                             {
                                 var tmpValue = Convert.ToDouble(Value);
                                 return tmpValue.ToString("F1");
