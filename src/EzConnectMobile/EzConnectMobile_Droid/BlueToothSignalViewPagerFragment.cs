@@ -34,7 +34,6 @@ namespace EzConnectMobile_Droid
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             View view = inflater.Inflate(Resource.Layout.BlueToothSignal, container, false);
-            LinearLayout botLayout = view.FindViewById<LinearLayout>(Resource.Id.BlueToothSignalLinearLayout);
 
             EzConnectStatus.Instance.StatusChanged += Instance_Changed;
             EzConnectStatus.Instance.DataChanged += Instance_Changed;

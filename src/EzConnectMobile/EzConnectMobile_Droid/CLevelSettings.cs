@@ -65,7 +65,6 @@ namespace EzConnectMobile_Droid
 		public bool ApplyChanges(){
 			if (listView != null) {
 				foreach (SettingItem item in ((StatusItemAdapter)this.listView.Adapter).Items) {
-					SettingItem original = EzConnectStatus.Instance.EzConnectSettings.GetSettingByRegisterEnum (item.SettingId);
 					// Do the update
 					if (CommManager.Instance.Write ((int)item.SettingId, item.Value) == false) {
 						return false;

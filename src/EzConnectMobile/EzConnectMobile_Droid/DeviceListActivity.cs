@@ -72,7 +72,7 @@ namespace EzConnectMobile_Droid
         private void DeviceListClick(Object sender, AdapterView.ItemClickEventArgs e)
         {
             // Get the device MAC address, which is the last 17 chars in the View
-            string info = ((e.View as TextView).Text).ToString();
+            string info = (e.View as TextView).Text;
             // The row saying Bluetooth is off or nothing is paired holds no device
             if (!info.Contains("\n"))
                 return;

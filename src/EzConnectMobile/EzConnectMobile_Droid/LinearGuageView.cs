@@ -147,7 +147,7 @@ namespace EzConnectMobile_Droid
             height = (int)(displayMetrics.HeightPixels * (displayMetrics.WidthPixels < displayMetrics.HeightPixels ? .40 : .60));
 
             if (width < 450)
-                _fontDivider = (float)width / (float)450;
+                _fontDivider = (float)width / 450;
 
             paint = new Paint();
 
@@ -171,8 +171,7 @@ namespace EzConnectMobile_Droid
 
         private int ConvertPixelsToDp(float pixelValue)
         {
-            int dp = (int)((pixelValue) / Resources.DisplayMetrics.Density);
-            return dp;
+            return (int)(pixelValue / Resources.DisplayMetrics.Density);
         }
 
 
@@ -244,13 +243,13 @@ namespace EzConnectMobile_Droid
                 if (i + 10 <= _maxValue)
                 {
                     float level = CalculateLocationOnGuage(_minValue, _maxValue, i);
-                    canvas.DrawText((i).ToString(), GUAGE_LEFT - 20, level + 10, paint);
+                    canvas.DrawText(i.ToString(), GUAGE_LEFT - 20, level + 10, paint);
                     canvas.DrawLine(GUAGE_LEFT - 15, level, GUAGE_LEFT - 5, level, paint);
                 }
             }
 
             float maxLevel = CalculateLocationOnGuage(_minValue, _maxValue, _maxValue);
-            canvas.DrawText((_maxValue).ToString(), GUAGE_LEFT - 20, maxLevel + 10, paint);
+            canvas.DrawText(_maxValue.ToString(), GUAGE_LEFT - 20, maxLevel + 10, paint);
             canvas.DrawLine(GUAGE_LEFT - 15, maxLevel, GUAGE_LEFT - 5, maxLevel, paint);
 
             paint.Color = new Color(72, 127, 185);
@@ -311,7 +310,7 @@ namespace EzConnectMobile_Droid
                     position = (int)Math.Truncate((float)GUAGE_BOTTOM * .66 - height / 2);
                     break;
                 case 4:
-                    position = (int)(GUAGE_BOTTOM - height);
+                    position = GUAGE_BOTTOM - height;
                     break;
                 default:
                     position = (int)Math.Truncate((float)GUAGE_BOTTOM * .5 - height / 2);
@@ -319,7 +318,7 @@ namespace EzConnectMobile_Droid
             }
             if (location == 0)
             {
-                canvas.DrawRoundRect(new RectF((int)(GUAGE_RIGHT / 2) + width, position, Width, position + height), 6, 6, paint);
+                canvas.DrawRoundRect(new RectF(GUAGE_RIGHT / 2 + width, position, Width, position + height), 6, 6, paint);
             }
             else
             {

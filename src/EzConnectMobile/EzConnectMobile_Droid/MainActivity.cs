@@ -469,7 +469,7 @@ namespace EzConnectMobile_Droid
 
             if (CurrentFocus != null)
             {
-                InputMethodManager imm = (InputMethodManager)(this.GetSystemService(Context.InputMethodService));
+                InputMethodManager imm = (InputMethodManager)GetSystemService(Context.InputMethodService);
 
                 if (imm.IsAcceptingText)
                 {

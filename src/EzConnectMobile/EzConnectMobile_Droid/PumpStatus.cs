@@ -37,9 +37,9 @@ namespace EzConnectMobile_Droid
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
 			View view = inflater.Inflate(Resource.Layout.PumpStatus, container, false);
-            controlBoardId = (TextView)view.FindViewById<TextView>(Resource.Id.ControlBoardId);
-			FirmwareRelease = (TextView)view.FindViewById<TextView> (Resource.Id.FirmwareRelease);
-			DeviceTime = (TextView)view.FindViewById<TextView> (Resource.Id.DeviceTime);
+            controlBoardId = view.FindViewById<TextView>(Resource.Id.ControlBoardId);
+			FirmwareRelease = view.FindViewById<TextView> (Resource.Id.FirmwareRelease);
+			DeviceTime = view.FindViewById<TextView> (Resource.Id.DeviceTime);
 			TextView appVersion = view.FindViewById<TextView> (Resource.Id.SoftwareRelease);
 			appVersion.Text = MainActivity.currentMainActivity.PackageManager.GetPackageInfo(MainActivity.currentMainActivity.PackageName, 0).VersionName;
 
@@ -185,9 +185,9 @@ namespace EzConnectMobile_Droid
 				written = (short)GetSettingsValue (SettingIdEnum.AlarmLevel);
 				EventStream[38] = (byte)(written / 256);
 				EventStream[39] = (byte)(written - EventStream[38] * 256);
-				EventStream[40] = (byte)(PumpSequenceEnum)set.GetSettingByRegisterEnum(SettingIdEnum.PumpConfig).Value;
-				EventStream[41] = (byte)(PumpSequenceEnum)set.GetSettingByRegisterEnum(SettingIdEnum.Dosing).Value;
-				EventStream[42] = (byte)(PumpSequenceEnum)set.GetSettingByRegisterEnum(SettingIdEnum.SensorUnits).Value;
+				EventStream[40] = (byte)(PumpConfigurationEnum)set.GetSettingByRegisterEnum(SettingIdEnum.PumpConfig).Value;
+				EventStream[41] = (byte)(PumpingOperationEnum)set.GetSettingByRegisterEnum(SettingIdEnum.Dosing).Value;
+				EventStream[42] = (byte)(UnitsOfMeasureEnum)set.GetSettingByRegisterEnum(SettingIdEnum.SensorUnits).Value;
 				EventStream[43] = 0; // Event ID
 				crc = doBuildConfigDate1 ();
 				EventStream[44] = (byte)(crc / 256);
@@ -214,7 +214,7 @@ namespace EzConnectMobile_Droid
 		//--------------------------------------------------------------------------------------------
 		short GetSettingsValue(SettingIdEnum id){
 			string s = EzConnectStatus.Instance.EzConnectSettings.GetSettingByRegisterEnum(id).StringValue;
-			double workValue = (double.Parse(s));
+			double workValue = double.Parse(s);
 			UnitsOfMeasureEnum units = (UnitsOfMeasureEnum)CommManager.Instance.RegisterValues[(int)SettingIdEnum.SensorUnits];
 			if (units == UnitsOfMeasureEnum.TenthsOfInches)
 				workValue *= 10.0;

@@ -82,9 +82,7 @@ namespace EzConnectMobile_Droid
             get 
             {
                 LevelTransmitterEnum levelTransmitter = (LevelTransmitterEnum)_items[(int)LevelSettingsEnum.LevelTransmitter_MaxLevel].Value;
-                double maxValue = EnumHelper.ParseLevelTransmitterFromEnum(levelTransmitter, (UnitsOfMeasureEnum)_items[(int)LevelSettingsEnum.SensorUnits].Value);
-
-                return maxValue;
+                return EnumHelper.ParseLevelTransmitterFromEnum(levelTransmitter, (UnitsOfMeasureEnum)_items[(int)LevelSettingsEnum.SensorUnits].Value);
                 
             }
         }

@@ -97,7 +97,7 @@ namespace EzConnectMobile_Base
 
         public static int ParseLevelTransmitterFromEnum(LevelTransmitterEnum status)
         {
-            return (status == LevelTransmitterEnum.LT_40 ? (int)40 : (int)100);
+            return (status == LevelTransmitterEnum.LT_40 ? 40 : 100);
         }
 
 

@@ -118,13 +118,11 @@ namespace EzConnectMobile_Base
                         case SettingTypeEnum.SensorNumber:
                             if ((UnitsOfMeasureEnum)EzConnectStatus.Instance.CLevelSettings[(int)LevelSettingsEnum.SensorUnits].Value == UnitsOfMeasureEnum.TenthsOfInches)
                             {
-                                var tmpValue = Convert.ToDouble(Value);
-                                return tmpValue.ToString("F1");
+                                return Convert.ToDouble(Value).ToString("F1");
                             }
                             else
                             {
-                                var tmpValue = Convert.ToDouble(Value);
-                                return tmpValue.ToString();
+                                return Convert.ToDouble(Value).ToString();
                             }
 
                         case SettingTypeEnum.Number:
@@ -164,15 +162,13 @@ namespace EzConnectMobile_Base
 
         public SettingItem Copy()
         {
-            SettingItem newCopy = new SettingItem()
+            return new SettingItem()
             {
                 SettingId = this.SettingId,
                 Value = this.Value,
                 SettingItemType = this.SettingItemType,
                 Units = this.Units,
             };
-
-            return newCopy;
         }
     }
 
