@@ -796,7 +796,7 @@ namespace EzConnectMobile_Droid
 
         }
 
-        public bool OnScroll(MotionEvent e1, MotionEvent e2, float velocityX, float distanceY)
+        public bool OnScroll(MotionEvent e1, MotionEvent e2, float distanceX, float distanceY)
         {
             return false;
         }

@@ -44,11 +44,11 @@ namespace EzConnectMobile_Droid
 			return view;
         }
 
-        public void UpdateViewPagerFragment(PumpSettingsClass PumpSettings)
+        public void UpdateViewPagerFragment(PumpSettingsClass settings)
         {
             if (this.Activity != null)
             {
-                this.listView.Adapter = new StatusItemAdapter(this.Activity, PumpSettings);
+                this.listView.Adapter = new StatusItemAdapter(this.Activity, settings);
 				this.SetFocus ();
             }
         }

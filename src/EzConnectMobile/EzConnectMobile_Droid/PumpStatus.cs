@@ -145,9 +145,9 @@ namespace EzConnectMobile_Droid
 			}
 			BinaryWriter writer = new BinaryWriter(fs, System.Text.Encoding.ASCII);
 			try{
-				long userId;
+				long longValue;
 				short written;
-				ushort crc;
+				ushort date;
 
 				EventStream = new byte[50];
 				// 0-255 Header
@@ -155,8 +155,8 @@ namespace EzConnectMobile_Droid
 				EventStream [1] = 0x45;
 				EventStream [2] = 0x5A;
 				EventStream [3] = 0x49;	
-				userId = long.Parse( set.GetSettingByRegisterEnum(SettingIdEnum.SerialNumber).StringValue); // CTRL_BOARD_ID
-				LongToEventStream (userId, 4);
+				longValue = long.Parse( set.GetSettingByRegisterEnum(SettingIdEnum.SerialNumber).StringValue); // CTRL_BOARD_ID
+				LongToEventStream (longValue, 4);
 				EventStream [8] = 0; // RSV_WORD4
 				EventStream [9] = 0;
 				EventStream [10] = 0x30; // "01.00"
@@ -178,10 +178,10 @@ namespace EzConnectMobile_Droid
 				EventStream[22] = (byte)(written - EventStream[21] * 256);
 				EventStream[23] = (byte)(PumpingDirectionEnum)set.GetSettingByRegisterEnum(SettingIdEnum.PumpDirection).Value;
 				EventStream[24] = (byte)(PumpSequenceEnum)set.GetSettingByRegisterEnum(SettingIdEnum.PumpSequence).Value;
-				userId = CommManager.Instance.doFormatTextToSeconds(set.GetSettingByRegisterEnum(SettingIdEnum.TimeDoseOnTime).StringValue);
-				LongToEventStream (userId, 25);
-				userId = CommManager.Instance.doFormatTextToSeconds(set.GetSettingByRegisterEnum(SettingIdEnum.TimeDoseOffTime).StringValue);
-				LongToEventStream (userId, 29);
+				longValue = CommManager.Instance.doFormatTextToSeconds(set.GetSettingByRegisterEnum(SettingIdEnum.TimeDoseOnTime).StringValue);
+				LongToEventStream (longValue, 25);
+				longValue = CommManager.Instance.doFormatTextToSeconds(set.GetSettingByRegisterEnum(SettingIdEnum.TimeDoseOffTime).StringValue);
+				LongToEventStream (longValue, 29);
 				written = (short)GetSettingsValue (SettingIdEnum.AlarmLevel);
 				EventStream[38] = (byte)(written / 256);
 				EventStream[39] = (byte)(written - EventStream[38] * 256);
@@ -189,12 +189,12 @@ namespace EzConnectMobile_Droid
 				EventStream[41] = (byte)(PumpingOperationEnum)set.GetSettingByRegisterEnum(SettingIdEnum.Dosing).Value;
 				EventStream[42] = (byte)(UnitsOfMeasureEnum)set.GetSettingByRegisterEnum(SettingIdEnum.SensorUnits).Value;
 				EventStream[43] = 0; // Event ID
-				crc = doBuildConfigDate1 ();
-				EventStream[44] = (byte)(crc / 256);
-				EventStream[45] = (byte)(crc - EventStream[44]*256);
-				crc = doBuildConfigDate2 ();
-				EventStream[46] = (byte)(crc / 256);
-				EventStream[47] = (byte)(crc - EventStream[46]*256);
+				date = doBuildConfigDate1 ();
+				EventStream[44] = (byte)(date / 256);
+				EventStream[45] = (byte)(date - EventStream[44]*256);
+				date = doBuildConfigDate2 ();
+				EventStream[46] = (byte)(date / 256);
+				EventStream[47] = (byte)(date - EventStream[46]*256);
 				EventStream[48] = 0x30; // "00"
 				EventStream[49] = 0x30;
 				// Write the header file
@@ -224,25 +224,25 @@ namespace EzConnectMobile_Droid
 
 		ushort doBuildConfigDate1(){
 
-			ushort crc;
+			ushort date;
 
 			var dtNow = DateTime.Now;
-			crc = (ushort)(dtNow.Hour * 2048); 
-			crc += (ushort)(dtNow.Day * 64); 
-			crc += (ushort)(dtNow.Year - 2000);
+			date = (ushort)(dtNow.Hour * 2048); 
+			date += (ushort)(dtNow.Day * 64); 
+			date += (ushort)(dtNow.Year - 2000);
 
-			return crc;
+			return date;
 		}
 		ushort doBuildConfigDate2(){
 
-			ushort crc;
+			ushort date;
 
 			var dtNow = DateTime.Now;
-			crc = (ushort)(dtNow.Second * 1024); 
-			crc += (ushort)(dtNow.Minute * 32); 
-			crc += (ushort)(dtNow.Month);
+			date = (ushort)(dtNow.Second * 1024); 
+			date += (ushort)(dtNow.Minute * 32); 
+			date += (ushort)(dtNow.Month);
 
-			return crc;
+			return date;
 		}
 		void LongToEventStream(long workInt, int index){
 
